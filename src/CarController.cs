@@ -1,0 +1,167 @@
+using System;
+using UnityEngine;
+
+public class CarController : MonoBehaviour
+{
+	public Transform centerOfMass;
+	public Transform carBody;
+	public float downforceAmount;
+	public Camera[] cams;
+	public GameObject[] redLightsObj;
+	public GameObject SportStick;
+	public Color redLightsColor;
+	public float rrDamp = 0.2f;
+	public float maxMotorTorque = 1000f;
+	public float currentTorque = 0f;
+    public float appliedTorque;
+
+	public float maxBreakTorque = 1000f;
+	public float lowSpeedLimit = 14f;
+	public float steerFadeSpeed = 45f;
+	public float maxSteerAngle = 32f;
+	public float minSteerAngle = 1f;
+	public float bodyLeanSpeed = 1f;
+	public float bodyLean;
+    public bool isBraking = false;
+
+	public WheelCollider frontLeftWheel;
+	public WheelCollider frontRightWheel;
+	public WheelCollider rearLeftWheel;
+	public WheelCollider rearRightWheel;
+	public GameObject frontLeftMesh;
+	public GameObject frontRightMesh;
+	public GameObject rearLeftMesh;
+	public GameObject rearRightMesh;
+
+	[NonSerialized] float speedKmh;
+	[NonSerialized] float lastLean;
+	[NonSerialized] float targetLean;
+	[NonSerialized] float leanTime;
+	[NonSerialized] float wobbleTimer;
+	[NonSerialized] float wobbleOffset;
+	[NonSerialized] int currentCam;
+	[NonSerialized] Quaternion bodyStartRotation;
+
+	void Start()
+	{
+		GetComponent<Rigidbody>().centerOfMass = centerOfMass.localPosition;
+		redLightsColor = redLightsObj[0].GetComponent<Renderer>().material.GetColor("_TintColor");
+		bodyStartRotation = carBody.transform.rotation;
+		SportStick.SetActive(false);
+	}
+
+	void Update () {
+		CameraContolls();
+		HandleMotor();
+	}
+
+	void FixedUpdate()
+	{
+		speedKmh = GetComponent<Rigidbody>().velocity.magnitude * 3.6f;
+		HandleBrakes();
+		currentTorque = rrDamp * Mathf.Pow(speedKmh, 2f);
+		UpdateWheelPose(frontRightMesh, frontRightWheel);
+		UpdateWheelPose(frontLeftMesh, frontLeftWheel);
+		UpdateWheelPose(rearRightMesh, rearRightWheel);
+		UpdateWheelPose(rearLeftMesh, rearLeftWheel);
+		for (int i = 0; i < redLightsObj.Length; ++i)
+		{
+			redLightsObj[i].GetComponent<Renderer>().material.SetColor("_TintColor", redLightsColor);
+		}
+	}
+
+	void CameraContolls()
+	{
+		if (Input.GetKeyDown(KeyCode.C))
+		{
+            cams[currentCam].enabled = false;
+			cams[currentCam].GetComponent<AudioListener>().enabled = false;
+            currentCam++;
+
+			if (currentCam >= cams.Length)
+            {
+				currentCam = 0;
+            }
+
+			cams[currentCam].enabled = true;
+			cams[currentCam].GetComponent<AudioListener>().enabled = true;
+			SportStick.SetActive(currentCam == 1);
+		}
+
+	}
+
+	void HandleMotor()
+	{
+		appliedTorque = maxMotorTorque * Input.GetAxis("Vertical");
+		if (Input.GetAxis("Vertical") < 0 & speedKmh > 20)
+		{
+			appliedTorque = 0;
+		}
+		appliedTorque -= currentTorque; 
+		rearLeftWheel.motorTorque = appliedTorque;
+		rearRightWheel.motorTorque = appliedTorque;
+		HandleSteering();
+	}
+
+	void HandleSteering()
+	{
+		if (wobbleTimer < 0)
+		{
+			wobbleOffset = UnityEngine.Random.Range(-0.4f, 0.4f) * speedKmh;
+			wobbleTimer += UnityEngine.Random.Range(0.2f, 1f);
+		}
+
+		float speedFactor = speedKmh / 3.6f / steerFadeSpeed;
+		float steerAngle = Mathf.Lerp(maxSteerAngle, minSteerAngle, speedFactor);
+		steerAngle = steerAngle * Input.GetAxis("Horizontal");
+		frontLeftWheel.steerAngle = steerAngle;
+		frontRightWheel.steerAngle = steerAngle;
+		leanTime += Time.deltaTime * bodyLeanSpeed;
+		targetLean = Mathf.Lerp(lastLean, steerAngle * 10 + wobbleOffset, leanTime);
+		bodyLean = targetLean;
+		carBody.transform.localRotation = bodyStartRotation * Quaternion.Euler(new Vector3(0, bodyLean, 0));
+		lastLean = bodyLean;
+		if (lastLean == targetLean)
+		{
+			leanTime = 0f;
+		}
+		wobbleTimer -= Time.deltaTime;
+	}
+
+	void UpdateWheelPose(GameObject wheelMesh, WheelCollider wheel)
+	{
+		Quaternion q;
+		Vector3 y;
+		wheel.GetWorldPose(out y, out q);
+		wheelMesh.transform.position = y;
+		wheelMesh.transform.rotation = q;
+	}
+
+	void HandleBrakes()
+	{
+		if (Input.GetButton("Jump") || (Input.GetAxis("Vertical")==0 & (int)speedKmh ==0))
+		{
+			isBraking = true;
+		}
+		else
+		{
+			isBraking = false;
+		}
+
+		if (isBraking)
+		{
+			rearRightWheel.brakeTorque = maxBreakTorque;
+			rearLeftWheel.brakeTorque = maxBreakTorque;
+			rearLeftWheel.motorTorque = 0;
+			rearRightWheel.motorTorque = 0;
+			redLightsColor.a = 1f;
+		}
+		else
+		{
+			rearRightWheel.brakeTorque = 0;
+			rearLeftWheel.brakeTorque = 0;
+			redLightsColor.a = 0.5f;
+		}
+	}
+
+}

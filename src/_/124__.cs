@@ -1,0 +1,77 @@
+using System;
+using System.Runtime.InteropServices;
+using UnityEngine;
+
+namespace 쳏
+{
+    public struct PlayerInfoMessage : 쳇
+    {
+        public const byte MessageType = 1;
+
+        public byte Option1;
+        public byte Option2;
+        public byte Option3;
+        public byte Option4;
+
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 12)]
+        public string PlayerName;
+
+        public byte 쳏()
+        {
+            return MessageType;
+        }
+    }
+
+    public struct ControlMessage : 쳇
+    {
+        public const byte MessageType = 2;
+
+        public enum ControlFlags
+        {
+            FixedControl = 1,
+            Handbrake = 2
+        }
+
+        public int Controls;
+        public int Flags;
+
+        public byte 쳏()
+        {
+            return MessageType;
+        }
+    }
+
+    public struct TransformMessage : 쳇
+    {
+        public const byte MessageType = 3;
+
+        public float Value0;
+        public float Value1;
+        public float Value2;
+        public float Value3;
+        public float Value4;
+        public float Value5;
+        public float Value6;
+        public float Value7;
+
+        public int Config;
+
+        public byte 쳏()
+        {
+            return MessageType;
+        }
+    }
+
+    public struct TextMessage : 쳇
+    {
+        public const byte MessageType = 4;
+
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
+        public string Text;
+
+        public byte 쳏()
+        {
+            return MessageType;
+        }
+    }
+}
