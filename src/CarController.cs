@@ -23,6 +23,9 @@ public class CarController : MonoBehaviour
 	public float bodyLeanSpeed = 1f;
 	public float bodyLean;
     public bool isBraking = false;
+	[NonSerialized] public bool isPlayer;
+	[NonSerialized] public float throttleInput;
+	[NonSerialized] public float steerInput;
 
 	public WheelCollider frontLeftWheel;
 	public WheelCollider frontRightWheel;
@@ -72,7 +75,7 @@ public class CarController : MonoBehaviour
 
 	void CameraContolls()
 	{
-		if (Input.GetKeyDown(KeyCode.C))
+		if (isPlayer && Input.GetKeyDown(KeyCode.C))
 		{
             cams[currentCam].enabled = false;
 			cams[currentCam].GetComponent<AudioListener>().enabled = false;
@@ -92,8 +95,8 @@ public class CarController : MonoBehaviour
 
 	void HandleMotor()
 	{
-		appliedTorque = maxMotorTorque * Input.GetAxis("Vertical");
-		if (Input.GetAxis("Vertical") < 0 & speedKmh > 20)
+		appliedTorque = maxMotorTorque * Axis("Vertical", throttleInput);
+		if (Axis("Vertical", throttleInput) < 0 & speedKmh > 20)
 		{
 			appliedTorque = 0;
 		}
@@ -101,6 +104,12 @@ public class CarController : MonoBehaviour
 		rearLeftWheel.motorTorque = appliedTorque;
 		rearRightWheel.motorTorque = appliedTorque;
 		HandleSteering();
+	}
+
+	// the keys answer on the player's car only; touch, tilt and the AI add their input
+	float Axis(string axis, float input)
+	{
+		return Mathf.Clamp((isPlayer ? Input.GetAxis(axis) : 0f) + input, -1f, 1f);
 	}
 
 	void HandleSteering()
@@ -113,7 +122,7 @@ public class CarController : MonoBehaviour
 
 		float speedFactor = speedKmh / 3.6f / steerFadeSpeed;
 		float steerAngle = Mathf.Lerp(maxSteerAngle, minSteerAngle, speedFactor);
-		steerAngle = steerAngle * Input.GetAxis("Horizontal");
+		steerAngle = steerAngle * Axis("Horizontal", steerInput);
 		frontLeftWheel.steerAngle = steerAngle;
 		frontRightWheel.steerAngle = steerAngle;
 		leanTime += Time.deltaTime * bodyLeanSpeed;
@@ -139,7 +148,7 @@ public class CarController : MonoBehaviour
 
 	void HandleBrakes()
 	{
-		if (Input.GetButton("Jump") || (Input.GetAxis("Vertical")==0 & (int)speedKmh ==0))
+		if ((isPlayer && Input.GetButton("Jump")) || (Axis("Vertical", throttleInput)==0 & (int)speedKmh ==0))
 		{
 			isBraking = true;
 		}

@@ -98,12 +98,12 @@ public class CarSoundController : MonoBehaviour
         {
             if (!gearShifting)
             {
-                for (int i = 0; i < gearsSpeeds.Length; i++)
+                for (int i = 0; i < gearsSpeeds.Length - 1; i++)
                 {
                     speed = gearsSpeeds[i + 1] - gearsSpeeds[i];
                     speedDiff = carSpeed - gearsSpeeds[i];
 
-                    if (carSpeed >= gearsSpeeds[currentGear + 1] && currentGear == i)
+                    if (currentGear == i && carSpeed >= gearsSpeeds[currentGear + 1])
                     {
                         gearShifting = true;
                     }
@@ -125,7 +125,7 @@ public class CarSoundController : MonoBehaviour
         else
         {
             meterBoost = Mathf.Lerp(meterBoost, 1, 0.05f);
-            for (int i = 0; i < gearsSpeeds.Length; i++)
+            for (int i = 0; i < gearsSpeeds.Length - 1; i++)
             {
                 currentGear = i;
                 if (carSpeed < gearsSpeeds[i + 1])

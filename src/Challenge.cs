@@ -16,14 +16,14 @@ public class Challenge : MonoBehaviour
 	
 	public virtual bool IsWin()
 	{
-		RoarCar car = GameManager.Get().Player;
+		RoarCar car = GameManager.Instance.m_playerCar;
 		if (null == car)
 		{
 			return false;
 		}
 		
-		int place = GameManager.Get().GetCarPlace();
-		float timeLeft = GameManager.Get().TimeLeft;
+		int place = GameManager.Instance.GetRank();
+		float timeLeft = GameManager.Instance.ElapsedTime;
 		if (1==place)
 		{
 			if (TimeLimit>0) 
@@ -46,7 +46,7 @@ public class Challenge : MonoBehaviour
 	{
 		get 
 		{			
-			return GameManager.GetTrackName(Track);
+			return GameManager.GetRoadName(Track);
 		}
 	}
 	

@@ -4,6 +4,11 @@ using System.Collections.Generic;
 public class ChallengeManager : MonoBehaviour
 {
 	public List<Challenge> Challenges;
+	public int m_reward = 1000;
+	public int m_lapCount = 1;
+	public GameObject m_carObject1;
+	public GameObject m_carObject2;
+	public float m_timeLimitSeconds = -1;
 	
 	private static ChallengeManager _instance;
 	private static bool _isNewHighScore;
@@ -29,18 +34,19 @@ public class ChallengeManager : MonoBehaviour
     
     void Start()
     {    
-		if (null == GameManager.Get()) { return; }
+		if (null == GameManager.Instance) { return; }
 		
 		IsNewHighScore = false;
+		m_timeLimitSeconds = null != CurrentChallenge ? CurrentChallenge.TimeLimit : -1;
 		
-		GameManager.Get().onGameStart += OnGameStart;	
-		GameManager.Get().onGameOver += OnGameEnd;
+		GameManager.Instance.m_onGameStateChanged += OnGameStart;	
+		GameManager.Instance.m_onLapFinished += OnGameEnd;
 	}
 	
 	void OnGameEnd ()
 	{	
-		if (null == GameManager.Get()) { return; }
-		if (GameManager.GetState() != GameManager.State.GameOver) { return; }
+		if (null == GameManager.Instance) { return; }
+		if (GameManager.Instance.State != GameManager.GameState.End) { return; }
 		
 		if (null!=CurrentChallenge && CurrentChallenge.IsWin())
 		{	
@@ -62,6 +68,16 @@ public class ChallengeManager : MonoBehaviour
 	{
 		get { return _currentChlg; }
 		set { _currentChlg = value; }
+	}
+	
+	public bool IsCleared()
+	{
+		return null != CurrentChallenge && CurrentChallenge.IsWin();
+	}
+	
+	public static bool IsFirstClear()
+	{
+		return IsNewHighScore;
 	}
 	
 	public int GetChallengeIndex()

@@ -11,6 +11,14 @@ public class GameManager : MonoBehaviour
     public const int PLAYER2_ROAD_SID = 3;
     public const int ROAD_COUNT = 24;
     private const float WIN_REWARD = 1200f;
+    private const string ACHIEVEMENT_DISTANCE_10000 = "achievement_distance_10000";
+    private const string ACHIEVEMENT_DISTANCE_50000 = "achievement_distance_50000";
+    private const string ACHIEVEMENT_WINS_1 = "achievement_wins_1";
+    private const string ACHIEVEMENT_WINS_5 = "achievement_wins_5";
+    private const string ACHIEVEMENT_WINS_25 = "achievement_wins_25";
+    private const string LEADERBOARD_LONG_YARD = "leaderboard_long_yard";
+    private const string LEADERBOARD_THRILL_TRACK = "leaderboard_thrill_track";
+    private const string LEADERBOARD_TENSION_DRIVE = "leaderboard_tension_drive";
 
     public enum GameMode
     {
@@ -154,7 +162,7 @@ public class GameManager : MonoBehaviour
             m_selectedCar.SetGraphics(false);
             m_selectedCar.UpdateReflection(true);
         } else if (m_freeCameraOption == FreeCameraOption.Ride) {
-            m_mainCamera.cameraTransform = m_selectedCar.m_cameraSocket;
+            m_mainCamera.target = m_selectedCar.m_cameraSocket;
             m_selectedCar.m_freeLookCamera.SetActive(false);
             m_mainCamera.gameObject.transform.parent = null;
             m_mainCamera.gameObject.SetActive(true);
@@ -245,9 +253,9 @@ public class GameManager : MonoBehaviour
             Registry.TotalDistance = Registry.TotalDistance + (int)m_playerCar.Distance;
 
             if (Registry.TotalDistance >= 50000) {
-                GoogleGameService.instance.UnlockDistance50000();
+                NetworkUtils.Instance.UnlockAchievement(ACHIEVEMENT_DISTANCE_50000, null);
             } else if (Registry.TotalDistance >= 10000) {
-                GoogleGameService.instance.UnlockDistance10000();
+                NetworkUtils.Instance.UnlockAchievement(ACHIEVEMENT_DISTANCE_10000, null);
             }
 
             if (Mode != GameMode.Network) {
@@ -346,11 +354,11 @@ public class GameManager : MonoBehaviour
 
         if (Mode == GameMode.Time) {
             if (Application.loadedLevelName == "s") {
-                GoogleGameService.instance.ReportLongYardScore((long)m_playerCar.Distance);
+                NetworkUtils.Instance.ReportScore(LEADERBOARD_LONG_YARD, (long)m_playerCar.Distance);
             } else if (Application.loadedLevelName == "t1") {
-                GoogleGameService.instance.ReportThrillTrackScore((long)m_playerCar.Distance);
+                NetworkUtils.Instance.ReportScore(LEADERBOARD_THRILL_TRACK, (long)m_playerCar.Distance);
             } else if (Application.loadedLevelName == "t2") {
-                GoogleGameService.instance.ReportTensionDriveScore((long)m_playerCar.Distance);
+                NetworkUtils.Instance.ReportScore(LEADERBOARD_TENSION_DRIVE, (long)m_playerCar.Distance);
             }
         }
     }
@@ -360,11 +368,11 @@ public class GameManager : MonoBehaviour
         if (Result == RaceResult.Win) {
             Registry.WinCount = Registry.WinCount + 1;
             if (Registry.WinCount >= 25) {
-                GoogleGameService.instance.UnlockWins25();
+                NetworkUtils.Instance.UnlockAchievement(ACHIEVEMENT_WINS_25, null);
             } else if (Registry.WinCount >= 5) {
-                GoogleGameService.instance.UnlockWins5();
+                NetworkUtils.Instance.UnlockAchievement(ACHIEVEMENT_WINS_5, null);
             } else if (Registry.WinCount >= 1) {
-                GoogleGameService.instance.UnlockWins1();
+                NetworkUtils.Instance.UnlockAchievement(ACHIEVEMENT_WINS_1, null);
             }
 
             float num = WIN_REWARD;
@@ -465,11 +473,11 @@ public class GameManager : MonoBehaviour
     private void OnDestroy()
     {
         if (Mode == GameMode.Network && NetworkUtils.Instance != null) {
-            NetworkUtils.Instance.RemoveListener(new GoogleGameService.LeftRoomHandler(OnLeftRoom));
-            NetworkUtils.Instance.RemoveListener(new GoogleGameService.RoomConnectedHandler(OnRoomConnected));
-            NetworkUtils.Instance.RemoveListener(new GoogleGameService.PeersHandler(OnPeersDisconnected));
-            NetworkUtils.Instance.RemovePeersConnectedListener(new GoogleGameService.PeersHandler(OnPeersConnected));
-            NetworkUtils.Instance.RemoveListener(new GoogleGameService.ParticipantLeftHandler(OnParticipantLeft));
+            NetworkUtils.Instance.LeftRoom -= OnLeftRoom;
+            NetworkUtils.Instance.RoomConnected -= OnRoomConnected;
+            NetworkUtils.Instance.PeersDisconnected -= OnPeersDisconnected;
+            NetworkUtils.Instance.PeersConnected -= OnPeersConnected;
+            NetworkUtils.Instance.PlayerLeft -= OnParticipantLeft;
         }
     }
 
@@ -487,7 +495,7 @@ public class GameManager : MonoBehaviour
     {
     }
 
-    private void OnParticipantLeft(GoogleGameService.Participant participant)
+    private void OnParticipantLeft(쳏.RoomPlayer participant)
     {
         m_opponentLeft = true;
         FinishGame();
@@ -527,7 +535,7 @@ public class GameManager : MonoBehaviour
     {
         RoadDefinition.Instance.DROP_SELECTED_CAR.SetActive(false);
         m_playerCar = CarRepository.Instance.SpawnCar(Registry.SelectedCar);
-        UpgradeManager.Instance.ApplyUpgrades(m_playerCar);
+        UpgradeManager.GetInstance().ApplyAllUpgrades(m_playerCar);
         m_selectedCar = m_playerCar;
         m_playerCar.SetAsPlayer();
         m_playerCar.OnPassFinishedDelegate += new Action<RoarCar>(this.OnPassFinished);
@@ -542,7 +550,7 @@ public class GameManager : MonoBehaviour
     {
         RoadDefinition.Instance.DROP_SELECTED_CAR.SetActive(true);
         m_playerCar = CarRepository.Instance.SpawnCar(Registry.SelectedCar);
-        UpgradeManager.Instance.ApplyUpgrades(m_playerCar);
+        UpgradeManager.GetInstance().ApplyAllUpgrades(m_playerCar);
         m_selectedCar = m_playerCar;
         m_playerCar.SetAsPlayer();
         m_playerCar.OnPassItemDelegate += new Action<RoarCar, int>(this.OnPassedItem);
@@ -561,7 +569,7 @@ public class GameManager : MonoBehaviour
     private void MakePlayerCarWithAICar()
     {
         m_playerCar = CarRepository.Instance.SpawnCar(Registry.SelectedCar);
-        UpgradeManager.Instance.ApplyUpgrades(m_playerCar);
+        UpgradeManager.GetInstance().ApplyAllUpgrades(m_playerCar);
         m_selectedCar = m_playerCar;
         m_playerCar.SetAsPlayer();
         m_playerCar.OnPassFinishedDelegate += new Action<RoarCar>(this.OnPassFinished);
@@ -586,15 +594,15 @@ public class GameManager : MonoBehaviour
 
     private void SetUpNetworkGame()
     {
-        if (NetworkUtils.Instance.Participants.Count == 2) {
-            NetworkUtils.Instance.AddListener(new GoogleGameService.LeftRoomHandler(OnLeftRoom));
-            NetworkUtils.Instance.AddListener(new GoogleGameService.RoomConnectedHandler(OnRoomConnected));
-            NetworkUtils.Instance.AddListener(new GoogleGameService.PeersHandler(OnPeersDisconnected));
-            NetworkUtils.Instance.AddPeersConnectedListener(new GoogleGameService.PeersHandler(OnPeersConnected));
-            NetworkUtils.Instance.AddListener(new GoogleGameService.ParticipantLeftHandler(OnParticipantLeft));
+        if (NetworkUtils.Instance.GetPlayers().Count == 2) {
+            NetworkUtils.Instance.LeftRoom += OnLeftRoom;
+            NetworkUtils.Instance.RoomConnected += OnRoomConnected;
+            NetworkUtils.Instance.PeersDisconnected += OnPeersDisconnected;
+            NetworkUtils.Instance.PeersConnected += OnPeersConnected;
+            NetworkUtils.Instance.PlayerLeft += OnParticipantLeft;
             RoadDefinition.Instance.DROP_SELECTED_CAR.SetActive(false);
             m_playerCar = CarRepository.Instance.SpawnCar(Registry.SelectedCar);
-            UpgradeManager.Instance.ApplyUpgrades(m_playerCar);
+            UpgradeManager.GetInstance().ApplyAllUpgrades(m_playerCar);
             m_selectedCar = m_playerCar;
             m_playerCar.SetAsPlayer();
             m_playerCar.OnPassFinishedDelegate += new Action<RoarCar>(this.OnPassFinished);
@@ -602,18 +610,18 @@ public class GameManager : MonoBehaviour
             RtmView rtmView = m_playerCar.gameObject.AddComponent<RtmView>();
             RtmPlayerSync rtmPlayerSync = m_playerCar.gameObject.AddComponent<RtmPlayerSync>();
             netEntity.ConfirmOwner = true;
-            if (NetworkUtils.Instance.Participants[0].IsLocal) {
+            if (NetworkUtils.Instance.GetPlayers()[0].IsLocal()) {
                 rtmView.SetViewId((byte)1);
                 m_playerCar.transform.position = RoadDefinition.Instance.STARTPOS_NORMAL.position;
                 m_playerCar.transform.LookAt(m_playerCar.transform.position + RoadDefinition.Instance.STARTPOS_NORMAL.forward);
-            } else if (NetworkUtils.Instance.Participants[1].IsLocal) {
+            } else if (NetworkUtils.Instance.GetPlayers()[1].IsLocal()) {
                 rtmView.SetViewId((byte)2);
                 m_playerCar.transform.position = RoadDefinition.Instance.STARTPOS_SPECIAL.position;
                 m_playerCar.transform.LookAt(m_playerCar.transform.position + RoadDefinition.Instance.STARTPOS_SPECIAL.forward);
             }
             NetworkUtils.LocalUser.SetEntity(netEntity);
             rtmView.SetOwner(NetworkUtils.LocalUser);
-            NetworkUtils.Instance.RegisterEntity(netEntity, rtmView);
+            NetworkUtils.Instance.RegisterView(netEntity, rtmView);
             NetworkUtils.SendReady();
             StartCoroutine(WaitForOpponent());
         }
@@ -667,16 +675,16 @@ public class GameManager : MonoBehaviour
             NetworkUtils.RemoteUser.SetEntity(netEntity);
             RtmView rtmView = netEntity.gameObject.GetComponent<RtmView>();
             rtmView.SetOwner(NetworkUtils.RemoteUser);
-            if (NetworkUtils.Instance.Participants[0].IsLocal) {
+            if (NetworkUtils.Instance.GetPlayers()[0].IsLocal()) {
                 rtmView.SetViewId((byte)2);
                 netEntity.transform.position = RoadDefinition.Instance.STARTPOS_SPECIAL.position;
                 netEntity.transform.LookAt(netEntity.transform.position + RoadDefinition.Instance.STARTPOS_SPECIAL.forward);
-            } else if (NetworkUtils.Instance.Participants[1].IsLocal) {
+            } else if (NetworkUtils.Instance.GetPlayers()[1].IsLocal()) {
                 rtmView.SetViewId((byte)1);
                 netEntity.transform.position = RoadDefinition.Instance.STARTPOS_NORMAL.position;
                 netEntity.transform.LookAt(netEntity.transform.position + RoadDefinition.Instance.STARTPOS_NORMAL.forward);
             }
-            NetworkUtils.Instance.RegisterEntity(netEntity, rtmView);
+            NetworkUtils.Instance.RegisterView(netEntity, rtmView);
         }
     }
 

@@ -54,8 +54,8 @@ public class GarageManager : MonoBehaviour
 			Car.transform.position    = carGaragePositions[_carIndex].transform.position;
 			Car.transform.eulerAngles = carGaragePositions[_carIndex].transform.eulerAngles;
 			Car.ActiveCarLight();
-			UpgradeManager.Instance.UpgradeManagerSetting(Car);
-			Car.Setting(Registry.GetGear());
+			UpgradeManager.GetInstance().ApplyAllUpgrades(Car);
+			Car.SetTransmission(Registry.Transmission);
 		}
 		StartCoroutine(MoveCamera());
 	}
@@ -96,7 +96,7 @@ public class GarageManager : MonoBehaviour
 		for (int i = 0; i < CarRepository.Instance._lstCar.Count; i++)
 		{
 			GameObject car = CarRepository.Instance._lstCar[i];
-			if (car.name == Registry.GetCar())
+			if (car.name == Registry.SelectedCar)
 			{
 				_carType = i;
 				break;

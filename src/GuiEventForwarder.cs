@@ -8,6 +8,11 @@ public class GuiEventForwarder : MonoBehaviour {
     void Start () {	}
 	void Update () {}
     
+    public void register(Action<bool> handler)
+    {
+        PressEvent += handler;
+    }
+
     void OnPress(bool pressed)
     {
         if (PressEvent != null) PressEvent(pressed);

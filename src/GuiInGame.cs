@@ -169,9 +169,9 @@ public class GuiInGame : MonoBehaviour
 		multiplayerRematchButtonSprite.GetComponent<GuiEventForwarder>().register ( OnRematchTouched );
 		multiplayerEndingButtonSprite.GetComponent<GuiEventForwarder>().register ( OnMultiplayerEndingTouched );
 		
-		GameManager.Instance.OnModeChanged += OnModeChanged;
+		GameManager.Instance.m_onGameStateChanged += OnModeChanged;
 		
-		timeLabel.gameObject.SetActive( !( GameManager.CurrentSceneType == GameManager.SceneType.Drift ) );
+		timeLabel.gameObject.SetActive( !( GameManager.Mode == GameManager.GameMode.Time ) );
 		
 		timeLabelRoot.gameObject.SetActive ( false );
 		gameResultMenu.SetActive(false);
@@ -180,17 +180,17 @@ public class GuiInGame : MonoBehaviour
 		
 		AdmobHandler.Hide();
 		
-		if ( GameManager.CurrentSceneType == GameManager.SceneType.Challenge && null != ChallengeManager.CurrentChallenge )
+		if ( GameManager.Mode == GameManager.GameMode.Challenge && null != ChallengeManager.CurrentChallenge )
 		{
 			challengeHUDLabel.gameObject.SetActive ( true );
-			challengeHUDLabel.text = ChallengeManager.CurrentChallenge.ToReadableText();
+			challengeHUDLabel.text = ChallengeManager.CurrentChallenge.Message;
 		}
 		else
 		{
 			challengeHUDLabel.gameObject.SetActive ( false );
 		}
 		
-		bool isMainMenu = (GameManager.CurrentSceneType == GameManager.SceneType.MainMenu);
+		bool isMainMenu = (GameManager.Mode == GameManager.GameMode.Free);
 		mainMenuRoot.SetActive ( isMainMenu );
 		inGameRoot.SetActive ( !isMainMenu );
 		
@@ -207,26 +207,26 @@ public class GuiInGame : MonoBehaviour
 		
 		UpdateSoundToggle();
 		
-		if ( GameManager.CurrentSceneType == GameManager.SceneType.MultiPlayer )
+		if ( GameManager.Mode == GameManager.GameMode.Network )
 		{
 			cameraTouch.gameObject.SetActive(false);
 		}
 		
 		if ( NetworkUtils.Instance != null )
 		{
-			NetworkUtils.Instance.OnUserJoined += OnUserJoined;
-			NetworkUtils.Instance.OnUserLeft += OnUserLeft;
+			NetworkUtils.Instance.PeersConnected += OnUserJoined;
+			NetworkUtils.Instance.PlayerLeft += OnUserLeft;
 		}
 		
 		UpdateControlSchemaSwitch();
 	}
 	
-	private void OnUserJoined ()
+	private void OnUserJoined ( string[] participantIds )
 	{
 		multiplayerEndingButtonSprite.gameObject.SetActive(true);
 	}
 	
-	void OnUserLeft( UserInfo user )
+	void OnUserLeft( 쳏.RoomPlayer user )
 	{
 		multiplayerResultsStatusLabel.text = "Opponent left the race";
 		multiplayerRematchButtonSprite.gameObject.SetActive(false);
@@ -236,8 +236,8 @@ public class GuiInGame : MonoBehaviour
 	{
 		if ( NetworkUtils.Instance != null )
 		{
-			NetworkUtils.Instance.OnUserJoined -= OnUserJoined;
-			NetworkUtils.Instance.OnUserLeft -= OnUserLeft;
+			NetworkUtils.Instance.PeersConnected -= OnUserJoined;
+			NetworkUtils.Instance.PlayerLeft -= OnUserLeft;
 		}
 	}
 
@@ -246,7 +246,7 @@ public class GuiInGame : MonoBehaviour
 		loadingMenuLoadingImage.gameObject.SetActive(false);
 		loadingMenuLoadingImageBackground.gameObject.SetActive(false);
 		
-		if ( GameManager.CurrentSceneType == GameManager.SceneType.MainMenu )
+		if ( GameManager.Mode == GameManager.GameMode.Free )
 		{
 			gameMenu.SetActive(false);
 			gamePausedMenu.SetActive(true);
@@ -279,7 +279,7 @@ public class GuiInGame : MonoBehaviour
 		{
 			if ( steerLeftDown )
 			{
-				GameManager.Instance.CurrentRacingScenario.SteerLeft();
+				GameManager.Instance.m_playerCar.SteerLeft();
 				steerLeftWidget.color = Color.gray;
 			}
 			else
@@ -289,7 +289,7 @@ public class GuiInGame : MonoBehaviour
 		
 			if ( steerRightDown )
 			{
-				GameManager.Instance.CurrentRacingScenario.SteerRight();
+				GameManager.Instance.m_playerCar.SteerRight();
 				steerRightWidget.color = Color.gray;
 			}
 			else
@@ -304,7 +304,7 @@ public class GuiInGame : MonoBehaviour
 		
 		if ( brakeDown )
 		{
-			GameManager.Instance.CurrentRacingScenario.Brake();
+			GameManager.Instance.m_playerCar.Brake();
 			brakeWidgetLeft.color = Color.gray;
 			brakeWidgetRight.color = Color.gray;
 		}
@@ -316,10 +316,10 @@ public class GuiInGame : MonoBehaviour
 		
 		UpdateVehicleInfo();
 		
-		if ( GameManager.Instance.CurrentMode == GameManager.GameMode.Countdown )
+		if ( GameManager.Instance.State == GameManager.GameState.Start )
 		{
-			countdownLabel.text = GameManager.Instance.CurrentCountdown.ToString();
-			if ( GameManager.CurrentSceneType == GameManager.SceneType.MultiPlayer )
+			countdownLabel.text = GameManager.Instance.CountDownValue.ToString();
+			if ( GameManager.Mode == GameManager.GameMode.Network )
 			{
 				countdownLabel.gameObject.SetActive ( NetworkUtils.IsMatchReady );
 			}
@@ -331,19 +331,19 @@ public class GuiInGame : MonoBehaviour
 		else
 		{
 			countdownLabel.gameObject.SetActive ( false );
-			timeLabelRoot.SetActive ( ( GameManager.CurrentSceneType == GameManager.SceneType.Drift
-			    || ( GameManager.CurrentSceneType == GameManager.SceneType.Challenge
+			timeLabelRoot.SetActive ( ( GameManager.Mode == GameManager.GameMode.Time
+			    || ( GameManager.Mode == GameManager.GameMode.Challenge
 			        && null != ChallengeManager.CurrentChallenge
 			        && ChallengeManager.CurrentChallenge.TimeLimit > 0.0f ) )
-			    && !( GameManager.Instance.CurrentMode == GameManager.GameMode.Ending ) );
+			    && !( GameManager.Instance.State == GameManager.GameState.End ) );
 		}
 		
 		if ( null != countdownAudioSource
-		    && GameManager.CurrentSceneType != GameManager.SceneType.MainMenu
-		    && GameManager.Instance.CurrentCountdown >= 0
-		    && GameManager.Instance.CurrentCountdown != lastCountDownValue )
+		    && GameManager.Mode != GameManager.GameMode.Free
+		    && GameManager.Instance.CountDownValue >= 0
+		    && GameManager.Instance.CountDownValue != lastCountDownValue )
 		{
-			if ( 0 == GameManager.Instance.CurrentCountdown )
+			if ( 0 == GameManager.Instance.CountDownValue )
 			{
 				goAudioSource.Play();
 			}
@@ -352,12 +352,12 @@ public class GuiInGame : MonoBehaviour
 				countdownAudioSource.Play();
 			}
 		}
-		lastCountDownValue = GameManager.Instance.CurrentCountdown;
+		lastCountDownValue = GameManager.Instance.CountDownValue;
 		
-		if ( GameManager.CurrentSceneType == GameManager.SceneType.Drift || GameManager.CurrentSceneType == GameManager.SceneType.Challenge )
+		if ( GameManager.Mode == GameManager.GameMode.Time || GameManager.Mode == GameManager.GameMode.Challenge )
 		{
-			challengeRemainingTimeLabel.text = Utils.ToTimeString(GameManager.Instance.CurrentTime);
-			if ( GameManager.Instance.CurrentTime < 5.0f )
+			challengeRemainingTimeLabel.text = Utils.FormatTime(GameManager.Instance.RemainingTime);
+			if ( GameManager.Instance.RemainingTime < 5.0f )
 			{
 				challengeRemainingTimeLabel.color = Color.red;
 			}
@@ -367,9 +367,9 @@ public class GuiInGame : MonoBehaviour
 			}
 		}
 		
-		if ( GameManager.CurrentSceneType == GameManager.SceneType.MultiPlayer )
+		if ( GameManager.Mode == GameManager.GameMode.Network )
 		{
-			if ( GameManager.Instance.CurrentMode == GameManager.GameMode.Countdown )
+			if ( GameManager.Instance.State == GameManager.GameState.Start )
 			{
 				waitingForOpponentLabel.gameObject.SetActive( !NetworkUtils.IsMatchReady );
 			}
@@ -385,14 +385,14 @@ public class GuiInGame : MonoBehaviour
 					multiplayerResultsStatusLabel.text = "Opponent is ready!";
 				}
 				
-				bool showOwnPlace = GameManager.Instance.CurrentResult == GameManager.MultiplayerResult.Player;
-				bool showOpponentPlace = GameManager.Instance.CurrentResult == GameManager.MultiplayerResult.Opponent;
+				bool showOwnPlace = GameManager.Instance.Result == GameManager.RaceResult.Win;
+				bool showOpponentPlace = GameManager.Instance.Result == GameManager.RaceResult.Lose;
 				
 				multiplayerResultsMyPlace.gameObject.SetActive( showOwnPlace );
 				multiplayerResultsOpponentPlace.gameObject.SetActive( showOpponentPlace );
 				
-				multiplayerResultsMyLapsLabel.text = GameManager.Instance.CurrentPlayerLapCount.ToString();
-				multiplayerResultsOpponentLapsLabel.text = GameManager.Instance.CurrentOpponentLapCount.ToString();
+				multiplayerResultsMyLapsLabel.text = GameManager.Instance.m_playerCar.GoalPassCount.ToString();
+				multiplayerResultsOpponentLapsLabel.text = ( null != NetworkUtils.RemoteUser && null != NetworkUtils.RemoteUser.GetEntity() ? NetworkUtils.RemoteUser.GetEntity().GetComponent<RoarCar>().GoalPassCount : 0 ).ToString();
 				
 				multiplayerResultsMyTimeLabel.text = "-";
 				multiplayerResultsOpponentTimeLabel.text = "-";
@@ -400,28 +400,28 @@ public class GuiInGame : MonoBehaviour
 				if ( showOwnPlace )
 				{
 					multiplayerResultsMyTimeImage.color = new Color32 ( 152, 67, 67, 255 );
-					multiplayerResultsMyTimeLabel.text = Utils.ToTimeString ( GameManager.Instance.CurrentUsedPlayerTime );
+					multiplayerResultsMyTimeLabel.text = Utils.FormatTime ( GameManager.Instance.ElapsedTime );
 				}
 				
 				if ( showOpponentPlace )
 				{
 					multiplayerResultsOpponentTimeImage.color = new Color32 ( 152, 67, 67, 255 );
-					multiplayerResultsOpponentTimeLabel.text = Utils.ToTimeString ( NetworkUtils.OpponentUsedTime );
+					multiplayerResultsOpponentTimeLabel.text = Utils.FormatTime ( NetworkUtils.OpponentFinishTime );
 				}
 			}
 		}
 		
-		if ( GameManager.Instance.CurrentUsedPlayerTime > 3.5f )
+		if ( GameManager.Instance.ElapsedTime > 3.5f )
 		{
 			challengeHUDLabel.gameObject.SetActive(false);
 		}
 		
-		timeLabel.text = Utils.ToTimeString ( GameManager.Instance.CurrentUsedPlayerTime );
+		timeLabel.text = Utils.FormatTime ( GameManager.Instance.ElapsedTime );
 		
-		if ( null != GameManager.Instance.CurrentRacingScenario )
+		if ( null != GameManager.Instance.m_playerCar )
 		{
-			distanceLabel.text = string.Format("{0} m", (int)GameManager.Instance.CurrentRacingScenario.TotalDistance);
-			startHintLabel.gameObject.SetActive(!GameManager.Instance.CurrentRacingScenario.IsStarted);
+			distanceLabel.text = string.Format("{0} m", (int)GameManager.Instance.m_playerCar.Distance);
+			startHintLabel.gameObject.SetActive(!GameManager.Instance.m_playerCar.IsStarted);
 		}
 	}
 	
@@ -429,16 +429,16 @@ public class GuiInGame : MonoBehaviour
 	{
 		if ( pauseStatus )
 		{
-			if ( GameManager.CurrentSceneType == GameManager.SceneType.Race
-			    || GameManager.CurrentSceneType == GameManager.SceneType.Drift
-			    || GameManager.CurrentSceneType == GameManager.SceneType.Challenge )
+			if ( GameManager.Mode == GameManager.GameMode.Race
+			    || GameManager.Mode == GameManager.GameMode.Time
+			    || GameManager.Mode == GameManager.GameMode.Challenge )
 			{
-				if ( GameManager.Instance.CurrentMode == GameManager.GameMode.Playing )
+				if ( GameManager.Instance.State == GameManager.GameState.Playing )
 				{
 					Pause();
 				}
 			}
-			else if ( GameManager.CurrentSceneType == GameManager.SceneType.MultiPlayer)
+			else if ( GameManager.Mode == GameManager.GameMode.Network)
 			{
 				multiplayerEndingPopup.gameObject.SetActive(true);
 			}
@@ -447,14 +447,14 @@ public class GuiInGame : MonoBehaviour
 	
 	void HandleTilt ()
 	{
-		if ( null == GameManager.Instance.CurrentRacingScenario )
+		if ( null == GameManager.Instance.m_playerCar )
 		{
 			return;
 		}
 		
-		tiltX.Update( Input.acceleration.x );
+		tiltX.Add( Input.acceleration.x );
 		
-		float filteredTilt = tiltX.GetValue();
+		float filteredTilt = tiltX.Average();
 		float steer = filteredTilt;
 		
 		if ( Mathf.Abs ( filteredTilt ) < 0.01f )
@@ -467,15 +467,15 @@ public class GuiInGame : MonoBehaviour
 			steer = Mathf.Clamp ( steer, -1.0f, 1.0f );
 		}
 		
-		headingTilt.Update ( steer );
+		headingTilt.Add ( steer );
 		
-		GameManager.Instance.CurrentRacingScenario.Steer( headingTilt.GetValue() );
+		GameManager.Instance.m_playerCar.Steer( headingTilt.Average() );
 	}
 	
 	void CheckRematch ()
 	{
-		if ( GameManager.CurrentSceneType == GameManager.SceneType.MultiPlayer
-		    && GameManager.Instance.CurrentMode == GameManager.GameMode.Ending
+		if ( GameManager.Mode == GameManager.GameMode.Network
+		    && GameManager.Instance.State == GameManager.GameState.End
 		    && NetworkUtils.IsPlayerReady
 		    && NetworkUtils.IsOpponentReady )
 		{
@@ -510,55 +510,55 @@ public class GuiInGame : MonoBehaviour
 			{
 				CloseQuitConfirmation();
 			}
-			else if ( GameManager.CurrentSceneType == GameManager.SceneType.MainMenu )
+			else if ( GameManager.Mode == GameManager.GameMode.Free )
 			{
 				ShowQuitConfirmation();
 			}
 			else if ( !confirmQuitMenu.activeSelf )
 			{
-				if ( GameManager.CurrentSceneType == GameManager.SceneType.MultiPlayer )
+				if ( GameManager.Mode == GameManager.GameMode.Network )
 				{
 					ShowQuitConfirmationToGarage();
 				}
-				else if ( GameManager.Instance.CurrentMode == GameManager.GameMode.Paused )
+				else if ( GameManager.Instance.State == GameManager.GameState.Pause )
 				{
 					Resume();
 				}
-				else if ( GameManager.Instance.CurrentMode == GameManager.GameMode.Playing )
+				else if ( GameManager.Instance.State == GameManager.GameState.Playing )
 				{
 					Pause();
 				}
 			}
 		}
 		
-		if ( null == GameManager.Instance.CurrentRacingScenario )
+		if ( null == GameManager.Instance.m_playerCar )
 		{
 			return;
 		}
 		
 		if ( Input.GetKey ( KeyCode.LeftArrow ) )
 		{
-			GameManager.Instance.CurrentRacingScenario.SteerLeft();
+			GameManager.Instance.m_playerCar.SteerLeft();
 		}
 		
 		if ( Input.GetKey ( KeyCode.RightArrow ) )
 		{
-			GameManager.Instance.CurrentRacingScenario.SteerRight();
+			GameManager.Instance.m_playerCar.SteerRight();
 		}
 		
 		if ( Input.GetKey ( KeyCode.DownArrow ) )
 		{
-			GameManager.Instance.CurrentRacingScenario.Brake();
+			GameManager.Instance.m_playerCar.Brake();
 		}
 		
 		if ( Input.GetKeyUp ( KeyCode.C ) )
 		{
-			GameManager.Instance.ChangeCamera();
+			GameManager.Instance.OnChangeAndUpdateCamera();
 		}
 		
-		if ( Input.GetKeyUp ( KeyCode.H ) && null != GameManager.Instance.CurrentRacingScenario )
+		if ( Input.GetKeyUp ( KeyCode.H ) && null != GameManager.Instance.m_playerCar )
 		{
-			GameManager.Instance.CurrentRacingScenario.ResetCarToRoad();
+			GameManager.Instance.m_playerCar.ResetCarToRoad();
 		}
 		
 		if ( Input.GetKeyUp ( KeyCode.F1 ) )
@@ -569,7 +569,7 @@ public class GuiInGame : MonoBehaviour
 	
 	void UpdateVehicleInfo ()
 	{
-		RoarCar roarCar = GameManager.Instance.CurrentPlayerVhicle;
+		RoarCar roarCar = GameManager.Instance.m_playerCar;
 		if ( null != roarCar )
 		{
 			speedLabel.text = string.Format("{0}", (int)Mathf.Abs (roarCar.SpeedKph));
@@ -606,13 +606,13 @@ public class GuiInGame : MonoBehaviour
 	{
 		if ( newValue )
 		{
-			GameManager.Instance.ChangeCamera();
+			GameManager.Instance.OnChangeAndUpdateCamera();
 		}
 	}
 	
 	void OnPauseTouched ( bool newValue )
 	{
-		if ( newValue && GameManager.CurrentSceneType != GameManager.SceneType.MultiPlayer )
+		if ( newValue && GameManager.Mode != GameManager.GameMode.Network )
 		{
 			Pause();
 		}
@@ -620,9 +620,9 @@ public class GuiInGame : MonoBehaviour
 	
 	void OnResetTouched ( bool newValue )
 	{
-		if ( newValue && null != GameManager.Instance.CurrentRacingScenario )
+		if ( newValue && null != GameManager.Instance.m_playerCar )
 		{
-			GameManager.Instance.CurrentRacingScenario.ResetCarToRoad();
+			GameManager.Instance.m_playerCar.ResetCarToRoad();
 		}
 	}
 	
@@ -630,7 +630,7 @@ public class GuiInGame : MonoBehaviour
 	{
 		if ( newValue )
 		{
-			if ( GameManager.CurrentSceneType == GameManager.SceneType.MainMenu )
+			if ( GameManager.Mode == GameManager.GameMode.Free )
 			{
 				LoadGarage();
 			}
@@ -645,7 +645,7 @@ public class GuiInGame : MonoBehaviour
 	{
 		if ( newValue )
 		{
-			if ( GameManager.Instance.CurrentMode == GameManager.GameMode.Ending )
+			if ( GameManager.Instance.State == GameManager.GameState.End )
 			{
 				Restart();
 			}
@@ -660,7 +660,7 @@ public class GuiInGame : MonoBehaviour
 	{
 		if ( newValue )
 		{
-			if ( GameManager.Instance.CurrentMode == GameManager.GameMode.Ending )
+			if ( GameManager.Instance.State == GameManager.GameState.End )
 			{
 				LoadGarage();
 			}
@@ -834,9 +834,9 @@ public class GuiInGame : MonoBehaviour
 	
 	void OnNextChallengeTouched ( bool newValue )
 	{
-		if ( newValue && ChallengeManager.CurrentChallenge.Passed() )
+		if ( newValue && ChallengeManager.CurrentChallenge.IsWin() )
 		{
-			int i = ChallengeManager.Instance.CurrentChallengeIndex;
+			int i = ChallengeManager.Instance.GetChallengeIndex();
 			int next = i+1;
 			if ( next >= 0 && next < ChallengeManager.Instance.Challenges.Count )
 			{
@@ -844,7 +844,7 @@ public class GuiInGame : MonoBehaviour
 				if ( null != challenge )
 				{
 					ChallengeManager.CurrentChallenge = challenge;
-					LoadScene ( challenge.SceneName );
+					LoadScene ( challenge.Track );
 				}
 			}
 		}
@@ -863,7 +863,7 @@ public class GuiInGame : MonoBehaviour
 	{
 		if ( newValue )
 		{
-			NetworkUtils.SetPlayerReady();
+			NetworkUtils.SendReady();
 			multiplayerResultsWaitingLabel.gameObject.SetActive(true);
 			multiplayerRematchButtonSprite.gameObject.SetActive(false);
 		}
@@ -943,7 +943,7 @@ public class GuiInGame : MonoBehaviour
 	void OnModeChanged()
 	{		
 		gamePausedHeaderLabel.gameObject.SetActive(false);
-		if ( GameManager.Instance.CurrentMode == GameManager.GameMode.Paused )
+		if ( GameManager.Instance.State == GameManager.GameState.Pause )
 		{
 			gameMenu.SetActive(false);
 			gamePausedMenu.SetActive(true);
@@ -955,7 +955,7 @@ public class GuiInGame : MonoBehaviour
 			
 			AdmobHandler.Show();
 		}
-		else if ( GameManager.Instance.CurrentMode == GameManager.GameMode.Playing )
+		else if ( GameManager.Instance.State == GameManager.GameState.Playing )
 		{	
 			gameMenu.SetActive(true);
 			headingLabelLeftTweener.PlayReverse();
@@ -963,36 +963,36 @@ public class GuiInGame : MonoBehaviour
 			
 			AdmobHandler.Hide();
 		}
-		else if ( GameManager.Instance.CurrentMode == GameManager.GameMode.Ending )
+		else if ( GameManager.Instance.State == GameManager.GameState.End )
 		{			
 			gameMenu.SetActive(false);
 			
-			switch ( GameManager.CurrentSceneType )
+			switch ( GameManager.Mode )
 			{
-			case GameManager.SceneType.Race:
-			case GameManager.SceneType.Drift:
-			case GameManager.SceneType.Challenge:
+			case GameManager.GameMode.Race:
+			case GameManager.GameMode.Time:
+			case GameManager.GameMode.Challenge:
 				AdmobHandler.Show();
 				break;
 			}
 			
-			if ( null != GameManager.Instance.CurrentRacingScenario )
+			if ( null != GameManager.Instance.m_playerCar )
 			{
-				GameManager.Instance.CurrentRacingScenario.SetFrozen(true);
+				GameManager.Instance.m_playerCar.SetFrozen(true);
 			}
 			
-			if ( GameManager.CurrentSceneType == GameManager.SceneType.MultiPlayer )
+			if ( GameManager.Mode == GameManager.GameMode.Network )
 			{
 				multiplayerResultsRoot.SetActive(true);
 				
-				multiplayerResultsMyNameLabel.text = NetworkUtils.LocalPlayer.Name;
-				if ( null != NetworkUtils.OpponentAvatar )
+				multiplayerResultsMyNameLabel.text = NetworkUtils.LocalUser.GetDisplayName();
+				if ( null != NetworkUtils.RemoteUser )
 				{
-					multiplayerResultsOpponentNameLabel.text = NetworkUtils.OpponentAvatar.Name;
+					multiplayerResultsOpponentNameLabel.text = NetworkUtils.RemoteUser.GetDisplayName();
 					
-					if ( null != NetworkUtils.OpponentAvatar.RemoteCar )
+					if ( null != NetworkUtils.RemoteUser.GetEntity() )
 					{
-						RemoteCar remoteCar = NetworkUtils.OpponentAvatar.RemoteCar.GetComponent<RemoteCar>();
+						RoarCar remoteCar = NetworkUtils.RemoteUser.GetEntity().GetComponent<RoarCar>();
 						if ( null != remoteCar )
 						{
 							remoteCar.SetFrozen ( true );
@@ -1007,15 +1007,15 @@ public class GuiInGame : MonoBehaviour
 				gameResultMenu.SetActive(true);
 				
 				gameResultRoadLabel.text = RoadDefinition.Instance.Name;
-				gameResultPlayerTimeLabel.text = Utils.ToTimeString ( GameManager.Instance.CurrentUsedPlayerTime );
-				gameResultPlayerLapsLabel.text = GameManager.Instance.CurrentPlayerLapCount.ToString();
-				gameResultPlayerDistanceLabel.text = string.Format("{0} m", (int)GameManager.Instance.CurrentRacingScenario.TotalDistance);
+				gameResultPlayerTimeLabel.text = Utils.FormatTime ( GameManager.Instance.ElapsedTime );
+				gameResultPlayerLapsLabel.text = GameManager.Instance.m_playerCar.GoalPassCount.ToString();
+				gameResultPlayerDistanceLabel.text = string.Format("{0} m", (int)GameManager.Instance.m_playerCar.Distance);
 				
 				gameResultChallengeInfoLabel.gameObject.SetActive(true);
 				gameResultNextChallengeSprite.gameObject.SetActive(false);
 				
-				int placeInt = GameManager.Instance.CurrentUserPlace;
-				if ( GameManager.CurrentSceneType == GameManager.SceneType.Race )
+				int placeInt = GameManager.Instance.GetRank();
+				if ( GameManager.Mode == GameManager.GameMode.Race )
 				{
 					if ( placeInt == 1 )
 					{
@@ -1034,16 +1034,16 @@ public class GuiInGame : MonoBehaviour
 						gameResultChallengeInfoLabel.text = string.Empty;
 					}
 				}
-				else if ( GameManager.CurrentSceneType == GameManager.SceneType.Challenge )
+				else if ( GameManager.Mode == GameManager.GameMode.Challenge )
 				{                    
 					if ( null != ChallengeManager.CurrentChallenge )
 					{
-						if ( ChallengeManager.CurrentChallenge.Passed() )
+						if ( ChallengeManager.CurrentChallenge.IsWin() )
 						{
 							gameResultChallengeInfoLabel.text = "Challenge Passed";
 							gameResultChallengeInfoLabel.color = Color.green;
 							
-							int i = ChallengeManager.Instance.CurrentChallengeIndex;
+							int i = ChallengeManager.Instance.GetChallengeIndex();
 							int next = i+1;
 							if ( next >= 0 && next < ChallengeManager.Instance.Challenges.Count )
 							{
@@ -1073,12 +1073,12 @@ public class GuiInGame : MonoBehaviour
 	
 	void Pause ()
 	{
-		GameManager.Instance.Pause();
+		GameManager.Instance.PauseGame();
 	}
 	
 	void Resume ()
 	{
-		GameManager.Instance.Resume();
+		GameManager.Instance.ResumeGame();
 	}
 	
 	void Restart ()
@@ -1088,9 +1088,9 @@ public class GuiInGame : MonoBehaviour
 	
 	void LoadGarage ()
 	{
-		if ( GameManager.CurrentSceneType == GameManager.SceneType.MultiPlayer )
+		if ( GameManager.Mode == GameManager.GameMode.Network )
 		{
-			NetworkUtils.Instance.DestroySingleton();
+			NetworkUtils.DestroySingleton();
 		}
 		
 		LoadScene("garage");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using 쳏;
 
 public class RtmPlayerSync : MonoBehaviour
 {
@@ -13,7 +14,7 @@ public class RtmPlayerSync : MonoBehaviour
     private float lerpTime;
 
     private NetEntity netEntity;
-    private RtmPlayerState lastSentState;
+    private TransformMessage lastSentState;
     private RtmView view;
     private Transform cachedTransform;
     private SyncFlags remoteFlags;
@@ -59,7 +60,7 @@ public class RtmPlayerSync : MonoBehaviour
         }
     }
 
-    bool IsSameState(RtmPlayerState first, RtmPlayerState second)
+    bool IsSameState(TransformMessage first, TransformMessage second)
     {
         return Mathf.Abs(first.x - second.x) < 0.1f
             && Mathf.Abs(first.y - second.y) < 0.1f
@@ -71,9 +72,9 @@ public class RtmPlayerSync : MonoBehaviour
             && first.flags == second.flags;
     }
 
-    void OnMessage(bool fromSelf, string senderId, RtmPacket.Header packet)
+    void OnMessage(bool fromSelf, string senderId, 쳇 packet)
     {
-        if (packet.GetMsgType() == 3) ApplyState((RtmPlayerState)packet);
+        if (packet.쳏() == 3) ApplyState((TransformMessage)packet);
     }
 
     void OnDestroy()
@@ -81,14 +82,14 @@ public class RtmPlayerSync : MonoBehaviour
         view.RemoveHandler(OnMessage);
     }
 
-    RtmPlayerState CaptureState()
+    TransformMessage CaptureState()
     {
         var position = cachedTransform.localPosition;
         var euler = cachedTransform.localEulerAngles;
 
-        var state = new RtmPlayerState();
+        var state = new TransformMessage();
 
-        state.clientSeq = GameManager.Instance().GetNetworkTime();
+        state.clientSeq = GameManager.Instance.ElapsedTime;
         state.x = position.x;
         state.y = position.y;
         state.z = position.z;
@@ -101,7 +102,7 @@ public class RtmPlayerSync : MonoBehaviour
         return state;
     }
 
-    void ApplyState(RtmPlayerState state)
+    void ApplyState(TransformMessage state)
     {
         var pos0 = new Vector3(state.x, state.y, state.z);
         var rot0 = new Vector3(state.rx, state.ry, state.rz);
@@ -131,7 +132,7 @@ public class RtmPlayerSync : MonoBehaviour
 
     public float GetTime()
     {
-        return netEntity != null && netEntity.IsLocal ? GameManager.Instance().GetNetworkTime() : remoteTime;
+        return netEntity != null && netEntity.IsLocal ? GameManager.Instance.ElapsedTime : remoteTime;
     }
 
     public void Update()

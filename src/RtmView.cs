@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using 쳏;
 using UnityEngine;
 using UDebug = UnityEngine.Debug;
 
@@ -11,27 +12,27 @@ public class RtmView : MonoBehaviour
     }
 
     private byte viewId;
-    private RtmMessageHandler handlers;
+    private 챺 handlers;
 
-    private RtmViewOwner owner;
-
-    [MethodImpl(MethodImplOptions.Synchronized)]
-    public void AddHandler(RtmMessageHandler handler) { handlers += handler; }
+    private RoomPlayer owner;
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    public void RemoveHandler(RtmMessageHandler handler) { handlers -= handler; }
+    public void AddHandler(챺 handler) { handlers += handler; }
+
+    [MethodImpl(MethodImplOptions.Synchronized)]
+    public void RemoveHandler(챺 handler) { handlers -= handler; }
 
     public byte GetViewId() { return viewId; }
-    public void SetViewId(byte id) { viewId = id; NetworkUtils.Instance().Register(this);  }
+    public void SetViewId(byte id) { viewId = id; NetworkUtils.Instance.RegisterOwnerView(this);  }
 
-    public RtmViewOwner GetOwner() { return owner; }
-    public void SetOwner(RtmViewOwner value) { owner = value; }
+    public RoomPlayer GetOwner() { return owner; }
+    public void SetOwner(RoomPlayer value) { owner = value; }
 
     void Start() {  }
 
-    public void Dispatch(bool fromSelf, string senderId, RtmPacket.Header packet) { if (handlers != null) handlers(fromSelf, senderId, packet); }
+    public void Dispatch(bool fromSelf, string senderId, 쳇 packet) { if (handlers != null) handlers(fromSelf, senderId, packet); }
 
     void OnDestroy()  {  }
     
-    public void Send(RtmPlayerState state) { NetworkUtils.Instance().Send(false, state, GetViewId()); }
+    public void Send(TransformMessage state) { NetworkUtils.Instance.SendToAll(false, state, GetViewId()); }
 }

@@ -62,10 +62,10 @@ public class UpgradeManager : MonoBehaviour {
 		if (upgrades.ContainsKey(upgradeName))
 		{
 			CarUpgradePack cup = upgrades[upgradeName];
-			if (Registry.GetMoney()>= cup.price)
+			if (Registry.Coin>= cup.price)
 			{
 				cup.Apply(car);
-				Registry.SetMoney(Registry.GetMoney() - cup.price);
+				Registry.Coin = Registry.Coin - cup.price;
 
 				if (!Registry.GetPurchasedUpgrades().Contains(upgradeName))
 				{

@@ -45,16 +45,16 @@ namespace 쳏
     {
         public const byte MessageType = 3;
 
-        public float Value0;
-        public float Value1;
-        public float Value2;
-        public float Value3;
-        public float Value4;
-        public float Value5;
-        public float Value6;
-        public float Value7;
+        public float clientSeq;
+        public float x;
+        public float y;
+        public float z;
+        public float rx;
+        public float ry;
+        public float rz;
+        public float rpm;
 
-        public int Config;
+        public int flags;
 
         public byte 쳏()
         {

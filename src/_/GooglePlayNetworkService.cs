@@ -24,16 +24,16 @@ namespace 쳏
 
         private void OnInvitationReceived(Invitation invitation, bool shouldAutoLaunch)
         {
-            NetworkUtils.쳏((uint)invitation.Variant);
+            NetworkUtils.Variant = (uint)invitation.Variant;
 
-            if (!GameManager.쳏(NetworkUtils.첒()))
+            if (!GameManager.IsNextRoad(NetworkUtils.Variant))
                 return;
 
-            string mode = GameManager.쳳(NetworkUtils.첒());
+            string mode = GameManager.ToRoadName(NetworkUtils.Variant);
             if (String.Compare("t1", mode) != 0)
                 return;
 
-            NetworkUtils.쳏(NetworkUtils.fi.첟);
+            NetworkUtils.State = NetworkUtils.ConnectionState.Connecting;
 
             if (shouldAutoLaunch)
             {
@@ -239,10 +239,17 @@ namespace 쳏
 
         void OnSaveSlotOpened(SavedGameRequestStatus status, ISavedGameMetadata game)
         {
+            if (status == SavedGameRequestStatus.Success)
+                SaveGame(game, Registry.ToBytes());
         }
 
         void OnSaveDataRead(SavedGameRequestStatus status, byte[] data)
         {
+            if (status == SavedGameRequestStatus.Success)
+            {
+                Registry.FromBytes(data);
+                RaiseGameLoaded();
+            }
         }
 
         public override void IncrementAchievement(string id, int steps)

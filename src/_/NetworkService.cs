@@ -196,9 +196,9 @@ namespace 쳏
 
                 foreach( KeyValuePair<NetEntity, RtmView> rtmView in viewsByEntity )
                 {
-                    if ( rtmView.Value.첟() == roomPlayer )
+                    if ( rtmView.Value.GetOwner() == roomPlayer )
                     {
-                        viewsByOwner.Remove(rtmView.Value.쳏());
+                        viewsByOwner.Remove(rtmView.Value.GetViewId());
                         viewsByEntity.Remove(rtmView.Key);
                         break;
                     }
@@ -239,7 +239,7 @@ namespace 쳏
             {
                 foreach (KeyValuePair<byte, RtmView> view in viewsByOwner)
                 {
-                    view.Value.쳏(isReliable, senderId, evt);
+                    view.Value.Dispatch(isReliable, senderId, evt);
                 }
             }
             else
@@ -247,7 +247,7 @@ namespace 쳏
                 RtmView view = GetViewByOwner(owner);
                 if (view != null)
                 {
-                    view.쳏(isReliable, senderId, evt);
+                    view.Dispatch(isReliable, senderId, evt);
                 }
             }
         }
@@ -266,13 +266,13 @@ namespace 쳏
 
         public void RegisterOwnerView(RtmView view)
         {
-            if (viewsByOwner.ContainsKey(view.쳏()))
+            if (viewsByOwner.ContainsKey(view.GetViewId()))
             {
-                viewsByOwner[view.쳏()] = view;
+                viewsByOwner[view.GetViewId()] = view;
             }
             else
             {
-                viewsByOwner.Add(view.쳏(), view);
+                viewsByOwner.Add(view.GetViewId(), view);
             }
         }
 

@@ -14,11 +14,11 @@ namespace roar.Util
 			_key += "YOUR_KEY_PART_2";
 		}
 		
-		public static string Enc(string str) { return Crypt.Encrypt(str, _key); }
+		public static string Enc(string str) { return UtilsBase64.Encode(str, _key); }
 		
 		public static string Dec(string str, string defVal)
 		{
-			string s = Crypt.Decrypt(str, _key);
+			string s = UtilsBase64.Decode(str, _key);
 			if (string.IsNullOrEmpty(s)) { return defVal; }
 			
 			return s;

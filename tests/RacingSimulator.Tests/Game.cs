@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Starts the game from the host, as a player would, in a fresh data folder.
+static class Game
+{
+    public static string Data;
+
+    public static void Start(params string[] args)
+    {
+        Data = Path.Combine(Path.GetTempPath(), "racingsimulator-tests", Guid.NewGuid().ToString("N"));
+        Restart(args);
+    }
+
+    // Starts the program again on the same data.
+    public static void Restart(params string[] args)
+    {
+        Engine.Output = null;
+        float seconds;
+        bool realtime;
+        string[] all = new string[args.Length + 2];
+        args.CopyTo(all, 0);
+        all[args.Length] = "--data";
+        all[args.Length + 1] = Data;
+        Host.Setup(all, out seconds, out realtime);
+        Run(0.05f);
+    }
+
+    public static void Run(float seconds) { Host.Advance(Time.unscaledTime + seconds); }
+
+    public static bool Printed(string text) { lock (Engine.Events) return Engine.Events.Exists(e => e.Contains(text)); }
+}
