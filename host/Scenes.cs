@@ -22,7 +22,7 @@ public static class Scenes
     {
         { "t1", new Road { Name = "Thrill Track", Straight = 300, Radius = 40, Goal = 150, TimeLimit = 30 } },
         { "t2", new Road { Name = "Tension Drive", Straight = 250, Radius = 30, Goal = 200, TimeLimit = 30 } },
-        { "s", new Road { Name = "Long Yard", Straight = 600, Radius = 50, Goal = 590, TimeLimit = 12, Items = new float[] { 40, 80, 120, 160, 200, 250, 300, 350, 400, 450 } } },
+        { "s", new Road { Name = "Long Yard", Straight = 600, Radius = 50, Goal = 590, TimeLimit = 12, Items = new float[] { 100, 200, 300, 400, 500 } } },
     };
 
     static readonly string[,] Challenges =
@@ -86,7 +86,7 @@ public static class Scenes
 
         CarSoundController sound = root.AddComponent<CarSoundController>();
         sound.CarController = controller;
-        sound.gearsSpeeds = new float[] { 0, 15, 30, 45, 60, 250 };
+        sound.gearsSpeeds = new float[] { 0, 15, 30, 45, 60, 70 };
         sound.needle = Make<Transform>("speedNeedle", controller.carBody).gameObject;
         sound.sportNeedle = Make<Transform>("sportNeedle", controller.carBody).gameObject;
 
@@ -166,6 +166,7 @@ public static class Scenes
         for (int i = 0; i < r.Items.Length; i++)
         {
             RoadItem item = Make<RoadItem>("item" + i, null, 0, 0, r.Items[i]);
+            item.Score = 2f;
             BoxCollider box = item.gameObject.AddComponent<BoxCollider>();
             box.isTrigger = true;
             box.size = new Vector3(12, 10, 2);
@@ -287,6 +288,8 @@ public static class Scenes
         gui.startHintLabel.text = "Hold Up to drive";
         gui.waitingForOpponentLabel.text = "waiting for opponent";
         gui.multiplayerResultsWaitingLabel.text = "waiting for opponent";
+        made["multiplayerResultsMyPlace"].AddComponent<UILabel>().text = "1st";
+        made["multiplayerResultsOpponentPlace"].AddComponent<UILabel>().text = "1st";
         foreach (string hidden in new[] { "loadingMenu", "confirmQuitMenu", "multiplayerResultsRoot", "optionsMenu", "multiplayerEndingPopup", "multiplayerResultsWaitingLabel" })
             made[hidden].SetActive(false);
         root.SetActive(true);

@@ -62,6 +62,7 @@ namespace GooglePlayGames
         public void Authenticate(Action<bool> callback, bool silent)
         {
             authenticated = true;
+            RealTime.Open();
             Engine.Log("play games: signed in as " + PlayGamesSettings.PlayerName + (silent ? " (silently)" : ""));
             if (callback != null) callback(true);
         }
@@ -105,12 +106,14 @@ namespace GooglePlayGames
         string[] waitingPeer;
         uint quickVariant;
         bool quick;
+        object[] calling;
+        Timer retry;
 
         internal RealTimeClient(PlayGamesPlatform platform) { this.platform = platform; }
 
         Participant Self { get { return new Participant(PlayGamesSettings.PlayerId, PlayGamesSettings.PlayerName); } }
 
-        void Open()
+        internal void Open()
         {
             if (socket != null || PlayGamesSettings.Port == 0) return;
             socket = new UdpClient(new IPEndPoint(IPAddress.Parse(PlayGamesSettings.Address), PlayGamesSettings.Port));
@@ -123,6 +126,8 @@ namespace GooglePlayGames
             });
             thread.IsBackground = true;
             thread.Start();
+            // a request is sent again each second until the peer answers (it may start later)
+            retry = new Timer(o => { object[] c = calling; if (c != null && peer == null) Send(c); }, null, 1000, 1000);
             AppDomain.CurrentDomain.ProcessExit += (o, e) => { if (peer != null) Send("LEAVE", PlayGamesSettings.PlayerId); };
         }
 
@@ -146,6 +151,7 @@ namespace GooglePlayGames
         void Connect(string id, string name)
         {
             quick = false;
+            calling = null;
             peer = new Participant(id, name);
             Engine.Log("play games: room connected with " + name + " (" + id + ")");
             listener.OnRoomSetupProgress(100f);
@@ -157,11 +163,13 @@ namespace GooglePlayGames
             switch (f[0])
             {
                 case "JOIN":
-                    if (peer != null) return;
+                    if (peer != null) { if (peer.ParticipantId == f[2]) Send("JOIN", f[1], PlayGamesSettings.PlayerId, PlayGamesSettings.PlayerName); return; }
                     if (quick && uint.Parse(f[1]) == quickVariant) { Send("JOIN", quickVariant, PlayGamesSettings.PlayerId, PlayGamesSettings.PlayerName); Connect(f[2], f[3]); }
                     else waitingPeer = f;
                     break;
                 case "INVITE":
+                    if (peer != null) { if (peer.ParticipantId == f[2]) Send("ACCEPT", PlayGamesSettings.PlayerId, PlayGamesSettings.PlayerName); return; }
+                    if (invitations.Exists(i => i.InvitationId == f[2])) return;
                     Invitation invitation = new Invitation { Variant = uint.Parse(f[1]), InvitationId = f[2], Inviter = new Participant(f[2], f[3]) };
                     invitations.Add(invitation);
                     Engine.Log("play games: invitation from " + f[3]);
@@ -189,14 +197,17 @@ namespace GooglePlayGames
             if (!Start(l)) return;
             quick = true;
             quickVariant = variant;
-            Send("JOIN", variant, PlayGamesSettings.PlayerId, PlayGamesSettings.PlayerName);
+            calling = new object[] { "JOIN", variant, PlayGamesSettings.PlayerId, PlayGamesSettings.PlayerName };
+            Send(calling);
             if (waitingPeer != null && uint.Parse(waitingPeer[1]) == variant) Connect(waitingPeer[2], waitingPeer[3]);
             waitingPeer = null;
         }
 
         public void CreateWithInvitationScreen(uint minOpponents, uint maxOpponents, uint variant, RealTimeMultiplayerListener l)
         {
-            if (Start(l)) Send("INVITE", variant, PlayGamesSettings.PlayerId, PlayGamesSettings.PlayerName);
+            if (!Start(l)) return;
+            calling = new object[] { "INVITE", variant, PlayGamesSettings.PlayerId, PlayGamesSettings.PlayerName };
+            Send(calling);
         }
 
         public void AcceptInvitation(string invitationId, RealTimeMultiplayerListener l)
@@ -220,6 +231,7 @@ namespace GooglePlayGames
             bool wasInRoom = peer != null || quick;
             peer = null;
             quick = false;
+            calling = null;
             if (wasInRoom && listener != null) listener.OnLeftRoom();
         }
 
