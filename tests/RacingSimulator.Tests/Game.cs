@@ -32,5 +32,27 @@ static class Game
 
     public static void Run(float seconds) { Host.Advance(Time.unscaledTime + seconds); }
 
+    // Runs frames until the condition holds (false when it did not within the time).
+    public static bool RunUntil(Func<bool> condition, float seconds)
+    {
+        float end = Time.unscaledTime + seconds;
+        while (!condition() && Time.unscaledTime < end) Run(Host.FrameTime);
+        return condition();
+    }
+
+    // A race started on a road: the countdown is over and the player holds Up.
+    public static RoarCar Drive(string road, string mode, params string[] more)
+    {
+        string[] args = new string[more.Length + 4];
+        new[] { "--scene", road, "--mode", mode }.CopyTo(args, 0);
+        more.CopyTo(args, 4);
+        Start(args);
+        Assert.True(RunUntil(() => GameManager.Instance.IsPlaying(), 4f));
+        Input.SetKey(KeyCode.UpArrow, true);
+        return GameManager.Instance.m_playerCar;
+    }
+
+    public static bool Ended() { return GameManager.Instance.State == GameManager.GameState.End; }
+
     public static bool Printed(string text) { lock (Engine.Events) return Engine.Events.Exists(e => e.Contains(text)); }
 }
