@@ -71,6 +71,7 @@ public static class Host
     // A fresh player: the settings of the options, the player signed in, the first scene loading.
     public static void Setup(string[] args, out float seconds, out bool realtime)
     {
+        NetworkUtils.DestroySingleton();
         Engine.Reset();
         steps.Clear();
         lastState = null;

@@ -113,9 +113,13 @@ namespace GooglePlayGames
 
         Participant Self { get { return new Participant(PlayGamesSettings.PlayerId, PlayGamesSettings.PlayerName); } }
 
+        // Listens on the port of the settings (again when the settings change).
         internal void Open()
         {
-            if (socket != null || PlayGamesSettings.Port == 0) return;
+            if (socket != null && ((IPEndPoint)socket.Client.LocalEndPoint).Port == PlayGamesSettings.Port) return;
+            if (socket != null) socket.Close();
+            socket = null;
+            if (PlayGamesSettings.Port == 0) return;
             socket = new UdpClient(new IPEndPoint(IPAddress.Parse(PlayGamesSettings.Address), PlayGamesSettings.Port));
             UdpClient s = socket;
             Thread thread = new Thread(() =>
@@ -126,6 +130,7 @@ namespace GooglePlayGames
             });
             thread.IsBackground = true;
             thread.Start();
+            if (retry != null) return;
             // a request is sent again each second until the peer answers (it may start later)
             retry = new Timer(o => { object[] c = calling; if (c != null && peer == null) Send(c); }, null, 1000, 1000);
             AppDomain.CurrentDomain.ProcessExit += (o, e) => { if (peer != null) Send("LEAVE", PlayGamesSettings.PlayerId); };
