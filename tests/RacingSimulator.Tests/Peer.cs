@@ -36,6 +36,7 @@ sealed class Peer : IDisposable
     {
         byte[] data = Encoding.UTF8.GetBytes(string.Join("|", fields));
         socket.Send(data, data.Length, new IPEndPoint(IPAddress.Loopback, gamePort));
+        System.Threading.Thread.Sleep(50); // the game's receiving thread hands it to the next frame
     }
 
     public void Send(쳇 message, byte view) { Send("MSG", 1, Convert.ToBase64String(쳖.쳏(message, view))); }
@@ -59,6 +60,7 @@ sealed class Peer : IDisposable
     {
         Game.RunUntil(() =>
         {
+            if (socket.Available == 0) System.Threading.Thread.Sleep(1);
             while (!done() && socket.Available > 0)
             {
                 IPEndPoint from = null;
