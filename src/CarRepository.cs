@@ -49,8 +49,7 @@ public class CarRepository : MonoBehaviour
 
 		RoarCar ghost = SpawnCar(parts[1]);
 		ghost.name = parts[1] + " (ghost)";
-		ghost.GetComponent<CarController>().enabled = false;
-		ghost.GetComponent<Rigidbody>().isKinematic = true;
+		ghost.SetFrozen(true);
 		StartCoroutine(Replay(ghost, samples));
 	}
 
@@ -77,8 +76,7 @@ public class CarRepository : MonoBehaviour
 		RoarCar car = Create(NetworkUtils.OpponentCar < _lstCar.Count ? NetworkUtils.OpponentCar : 0);
 		if (null == car) { return null; }
 
-		car.GetComponent<CarController>().enabled = false;
-		car.GetComponent<Rigidbody>().isKinematic = true;
+		car.SetFrozen(true);
 		NetEntity netEntity = car.gameObject.AddComponent<NetEntity>();
 		netEntity.UserId = userId;
 		car.gameObject.AddComponent<RtmView>();

@@ -136,22 +136,21 @@ public class RoarCar : MonoBehaviour
 		m_controller.isPlayer = true;
 	}
 
-	public void SetAIControl(bool enable)
+	private CarAI AI()
 	{
 		CarAI ai = GetComponent<CarAI>();
-		if (null == ai) { ai = gameObject.AddComponent<CarAI>(); }
-		ai.enabled = enable;
+		return null != ai ? ai : gameObject.AddComponent<CarAI>();
+	}
+
+	public void SetAIControl(bool enable)
+	{
+		AI().enabled = enable;
 		m_controller.isPlayer = !enable && m_isMainCar;
 		m_controller.throttleInput = 0f;
 		m_controller.steerInput = 0f;
 	}
 
-	public void SetSpeedRate(float rate)
-	{
-		CarAI ai = GetComponent<CarAI>();
-		if (null == ai) { ai = gameObject.AddComponent<CarAI>(); }
-		ai.speedRate = rate;
-	}
+	public void SetSpeedRate(float rate) { AI().speedRate = rate; }
 
 	public void SetTransmission(string transmission) { Transmission = transmission; }
 

@@ -34,11 +34,8 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public float spatialBlend;
-        public bool isPlaying { get; private set; }
-
         public void Play()
         {
-            isPlaying = true;
             if (clip != null) Engine.Log("sound: " + clip.name);
         }
     }
