@@ -285,7 +285,7 @@ public static class Scenes
         gui.countdownAudioSource.clip = new AudioClip { name = "countdown beep" };
         gui.goAudioSource.clip = new AudioClip { name = "go" };
         gui.gamePausedContinueLabel.text = "START";
-        gui.startHintLabel.text = "Hold Up to drive";
+        gui.startHintLabel.text = "Drives off at GO; brake to slow down";
         gui.waitingForOpponentLabel.text = "waiting for opponent";
         gui.multiplayerResultsWaitingLabel.text = "waiting for opponent";
         made["multiplayerResultsMyPlace"].AddComponent<UILabel>().text = "1st";

@@ -55,14 +55,15 @@ public class RoarCar : MonoBehaviour
 		m_lastPosition = transform.position;
 	}
 
-	// the touch and tilt input of this frame reaches the wheels through CarController
+	// the touch and tilt input of this frame reaches the wheels through CarController;
+	// the HUD has no throttle, so the player's car drives by itself once the race is on
 	void LateUpdate()
 	{
 		CarAI ai = GetComponent<CarAI>();
 		if (m_isMainCar && (null == ai || !ai.enabled))
 		{
 			m_controller.steerInput = m_steer;
-			m_controller.throttleInput = m_brake ? -1f : 0f;
+			m_controller.throttleInput = m_brake ? -1f : (IsStarted ? 1f : 0f);
 		}
 		m_steer = 0f;
 		m_brake = false;

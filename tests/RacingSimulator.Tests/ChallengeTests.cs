@@ -13,7 +13,6 @@ public class ChallengeTests
         Assert.Equal(new Vector3(2, 0, 10), FindCar("Rival(Clone)").transform.position);
         Assert.Equal(new Vector3(0, 0, 4), FindCar("Rival2(Clone)").transform.position);
         Assert.True(Game.RunUntil(() => GameManager.Instance.IsPlaying(), 4f));
-        Input.SetKey(KeyCode.UpArrow, true);
         Game.Run(2.8f);
         Assert.True(Gui.challengeHUDLabel.gameObject.activeSelf);
         Game.Run(0.5f);
@@ -35,7 +34,6 @@ public class ChallengeTests
         int coins = Registry.Coin;
         Game.Restart("--scene", "t1", "--mode", "challenge", "--challenge", "0");
         Game.RunUntil(() => GameManager.Instance.IsPlaying(), 4f);
-        Input.SetKey(KeyCode.UpArrow, true);
         Assert.True(Game.RunUntil(Game.Ended, 20f));
         Assert.Equal(coins + 100, Registry.Coin);
     }
@@ -50,6 +48,7 @@ public class ChallengeTests
     public void RunningOutOfTheTimeLimitFailsAndPays100()
     {
         Game.Start("--scene", "t2", "--mode", "challenge", "--challenge", "2");
+        Input.SetKey(KeyCode.Space, true);
         Assert.True(Game.RunUntil(Game.Ended, 30f));
         Assert.InRange(GameManager.Instance.ElapsedTime, 20f, 20.1f);
         Assert.Equal("Challenge Failed!", Gui.gameResultChallengeInfoLabel.text);

@@ -13,12 +13,13 @@ public class DrivingTests
     }
 
     [Fact]
-    public void ThrottleRaisesSpeedAndGearReverseShowsRAndSpaceBrakesWithTheLights()
+    public void TheCarStandsUntilGoThenDrivesItselfUpTheGearsReverseShowsRAndSpaceBrakesWithTheLights()
     {
         Game.Start("--scene", "t1", "--mode", "race");
         Assert.Equal("3", Gui.countdownLabel.text);
         Assert.True(Game.RunUntil(() => GameManager.Instance.IsPlaying(), 4f));
         Assert.Equal("N", Gui.gearLabel.text);
+        Assert.Equal(10f, GameManager.Instance.m_playerCar.transform.position.z, 2);
 
         Input.SetKey(KeyCode.DownArrow, true);
         Game.Run(1f);
@@ -27,7 +28,6 @@ public class DrivingTests
         Assert.True(Game.Printed("sound: countdown beep") && Game.Printed("sound: go"));
 
         RoarCar car = GameManager.Instance.m_playerCar;
-        Input.SetKey(KeyCode.UpArrow, true);
         Game.Run(1f);
         List<string> gears = new List<string>();
         int speed = 0;
@@ -44,13 +44,11 @@ public class DrivingTests
         Assert.NotEqual(120f, Gui.indicator.needle.localEulerAngles.z);
         Assert.Equal(0.5f, BrakeLights(car));
 
-        Input.SetKey(KeyCode.UpArrow, false);
         Input.SetKey(KeyCode.Space, true);
         Game.Run(0.5f);
         Assert.True(int.Parse(Gui.speedLabel.text) < speed - 5);
         Assert.Equal(1f, BrakeLights(car));
         Input.SetKey(KeyCode.Space, false);
-        Input.SetKey(KeyCode.UpArrow, true);
         Game.Run(0.1f);
         Assert.Equal(0.5f, BrakeLights(car));
         Assert.NotEqual("00:00:00", Gui.timeLabel.text);
@@ -83,7 +81,7 @@ public class DrivingTests
         Game.Run(0.5f);
         Assert.True(Mathf.DeltaAngle(heading, car.transform.eulerAngles.y) > 10f);
 
-        Input.SetKey(KeyCode.UpArrow, false);
+        Input.SetKey(KeyCode.Space, true);
         Host.Do("key:H");
         Game.Run(0.1f);
         Vector3 p = car.transform.position;

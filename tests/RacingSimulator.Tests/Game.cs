@@ -40,7 +40,7 @@ static class Game
         return condition();
     }
 
-    // A race started on a road: the countdown is over and the player holds Up.
+    // A race started on a road: the countdown is over and the player's car drives by itself.
     public static RoarCar Drive(string road, string mode, params string[] more)
     {
         string[] args = new string[more.Length + 4];
@@ -48,7 +48,6 @@ static class Game
         more.CopyTo(args, 4);
         Start(args);
         Assert.True(RunUntil(() => GameManager.Instance.IsPlaying(), 4f));
-        Input.SetKey(KeyCode.UpArrow, true);
         return GameManager.Instance.m_playerCar;
     }
 

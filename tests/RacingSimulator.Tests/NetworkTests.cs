@@ -27,7 +27,6 @@ public class NetworkTests
             Game.Run(0.5f);
             Assert.Equal(new Vector3(2, 0, 30), opponent.transform.position);
 
-            Input.SetKey(KeyCode.UpArrow, true);
             Assert.True(Game.RunUntil(Game.Ended, 20f));
             Game.Run(1.1f);
             Assert.Equal(GameManager.RaceResult.Win, GameManager.Instance.Result);

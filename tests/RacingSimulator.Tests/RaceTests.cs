@@ -40,8 +40,9 @@ public class RaceTests
     {
         Game.Start("--scene", "t1", "--mode", "race");
         RoarCar rival = UnityEngine.Object.FindObjectsOfType<RoarCar>().First(c => c != GameManager.Instance.m_playerCar);
+        Input.SetKey(KeyCode.Space, true);
         Assert.True(Game.RunUntil(() => rival.FinishTime > 0f, 20f));
-        Input.SetKey(KeyCode.UpArrow, true);
+        Input.SetKey(KeyCode.Space, false);
         Assert.True(Game.RunUntil(Game.Ended, 20f));
         Assert.Equal(2, GameManager.Instance.GetRank());
         Assert.Equal("2nd Place", Gui.gameResultChallengeInfoLabel.text);

@@ -14,7 +14,6 @@ public class ServicesTests
         Registry.TotalDistance = 9950;
         Game.Restart("--scene", "t1", "--mode", "race");
         Game.RunUntil(() => GameManager.Instance.IsPlaying(), 4f);
-        Input.SetKey(KeyCode.UpArrow, true);
         Assert.True(Game.RunUntil(Game.Ended, 20f));
         Assert.True(Game.Printed("achievement achievement_distance_10000 at 100%"));
         Assert.False(Game.Printed("achievement_distance_50000"));
@@ -26,7 +25,6 @@ public class ServicesTests
             Registry.TotalDistance = 49990;
             peer.Send(new 쳏.PlayerInfoMessage { PlayerName = "Tester" }, 0xFF);
             Game.RunUntil(() => GameManager.Instance.IsPlaying(), 5f);
-            Input.SetKey(KeyCode.UpArrow, true);
             Game.Run(3f);
             peer.Send("LEAVE", peer.Id);
             Game.Run(1.5f);

@@ -60,7 +60,6 @@ public class TimeTests
         Assert.InRange(ghost.transform.position.z, 40f, 60f);
 
         PlayerPrefs.SetString("bestcar_s", "9999|Sedan|0,0,0,0,0;");
-        Input.SetKey(KeyCode.UpArrow, true);
         Assert.True(Game.RunUntil(Game.Ended, 40f));
         Game.Run(0.1f);
         Assert.StartsWith("9999|", PlayerPrefs.GetString("bestcar_s"));
