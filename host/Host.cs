@@ -84,6 +84,7 @@ public static class Host
         for (int i = 0; i < args.Length; i++)
         {
             string value = i + 1 < args.Length ? args[i + 1] : null;
+            if (value == null && args[i] != "--help" && args[i] != "--realtime") throw new ArgumentException("no value for " + args[i]);
             switch (args[i])
             {
                 case "--help": Console.WriteLine(Usage); Environment.Exit(0); break;
@@ -132,7 +133,11 @@ public static class Host
             {
                 string action = steps[0].Action;
                 steps.RemoveAt(0);
-                Do(action);
+                try { Do(action); }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is InvalidOperationException)
+                {
+                    Engine.Log("--at " + action + ": " + e.Message);
+                }
             }
             Engine.Frame(FrameTime);
             if (null != GameManager.Instance && lastState != GameManager.Instance.State)
@@ -197,11 +202,11 @@ public static class Host
                 else Press(arg, a[0] == "down");
                 break;
             case "key":
-                Input.SetKey(Key(arg).Value, true);
-                steps.Insert(0, new Step { At = Time.unscaledTime + FrameTime, Action = "up:" + arg });
+                Input.SetKey(Key(arg) ?? throw new ArgumentException("unknown key " + arg), true);
+                Release(arg);
                 break;
             case "press":
-                if (Press(arg, true)) steps.Insert(0, new Step { At = Time.unscaledTime + FrameTime, Action = "up:" + arg });
+                if (Press(arg, true)) Release(arg);
                 break;
             case "tilt": Input.acceleration = new Vector3(float.Parse(arg, CultureInfo.InvariantCulture), 0, 0); break;
             case "pause-app": Engine.Log("the OS pauses the app"); Engine.Broadcast("OnApplicationPause", true); break;
@@ -238,6 +243,14 @@ public static class Host
             case "cloudload": NetworkUtils.Instance.LoadGame(); break;
             default: throw new ArgumentException("unknown action " + action);
         }
+    }
+
+    // Lets a key or a widget go a frame on, after the steps that are due before then.
+    static void Release(string what)
+    {
+        Step step = new Step { At = Time.unscaledTime + FrameTime, Action = "up:" + what };
+        int later = steps.FindIndex(s => s.At > step.At);
+        steps.Insert(later < 0 ? steps.Count : later, step);
     }
 
     static void Play(GameManager.GameMode mode, string road)

@@ -49,7 +49,7 @@ public class CarController : MonoBehaviour
 	{
 		GetComponent<Rigidbody>().centerOfMass = centerOfMass.localPosition;
 		redLightsColor = redLightsObj[0].GetComponent<Renderer>().material.GetColor("_TintColor");
-		bodyStartRotation = carBody.transform.rotation;
+		bodyStartRotation = carBody.transform.localRotation;
 		SportStick.SetActive(false);
 	}
 
@@ -107,7 +107,7 @@ public class CarController : MonoBehaviour
 	}
 
 	// the keys answer on the player's car only; touch, tilt and the AI add their input
-	float Axis(string axis, float input)
+	public float Axis(string axis, float input)
 	{
 		return Mathf.Clamp((isPlayer ? Input.GetAxis(axis) : 0f) + input, -1f, 1f);
 	}

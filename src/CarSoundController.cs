@@ -43,6 +43,7 @@ public class CarSoundController : MonoBehaviour
         constAudioSource.clip = constSound;
         constAudioSource.volume = 0.1f;
         constAudioSource.spatialBlend = 0.8f;
+        constAudioSource.Play();
     }
 
     void Update()
@@ -94,7 +95,7 @@ public class CarSoundController : MonoBehaviour
         float speed = 0;
         float speedDiff =0;
 
-        if (Input.GetAxis("Vertical") > 0)
+        if (CarController.Axis("Vertical", CarController.throttleInput) > 0)
         {
             if (!gearShifting)
             {

@@ -17,6 +17,7 @@ public class CustomLookAtCam : MonoBehaviour
     void Start()
     {
         layerMask = ~layers;
+        lastForward = target.forward;
     }
 
     void Update()

@@ -488,7 +488,7 @@ public class GameManager : MonoBehaviour
 
     public static void ResumeTime()
     {
-        Time.timeScale = 1.1f;
+        Time.timeScale = 1f;
     }
 
     private void OnPeersConnected(string[] data)
@@ -723,7 +723,6 @@ public class GameManager : MonoBehaviour
                         num2 = RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST[num].PassCount;
                     }
                     bonus *= RoadDefinition.Instance.ITEM_SCORE_RATES[num2];
-                    RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST[num].Score = bonus;
                 }
                 TimeLimit = TimeLimit + bonus;
                 RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST[num].PassCount++;

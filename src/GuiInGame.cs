@@ -1115,9 +1115,15 @@ public class GuiInGame : MonoBehaviour
 		yield return new WaitForEndOfFrame();
 		
 		string fileName = "racing-screenshot.png";
+		string path = System.IO.Path.Combine ( Application.persistentDataPath, fileName);
+		System.IO.File.Delete ( path );
 		Application.CaptureScreenshot ( fileName );
 		
-		string path = System.IO.Path.Combine ( Application.persistentDataPath, fileName);
+		// the screenshot is written later on
+		while ( !System.IO.File.Exists ( path ) )
+		{
+			yield return null;
+		}
 		
 		// Create intent for action send
 		AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
@@ -1132,7 +1138,7 @@ public class GuiInGame : MonoBehaviour
 		intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_STREAM"), fileObject);
 		intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_SUBJECT"), "Racing Simulator");
 		intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), "https://play.google.com/store/apps/details?id=com.calralio.racingsimulator");
-		intentObject.Call<AndroidJavaObject>("setType", "image/jpeg");
+		intentObject.Call<AndroidJavaObject>("setType", "image/png");
 		
 		// Call startActivity
 		AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");

@@ -2,6 +2,7 @@ public class MovingAverage
 {
     private float[] samples;
     private int index;
+    private int count;
 
     public MovingAverage(int size)
     {
@@ -12,6 +13,7 @@ public class MovingAverage
     {
         samples[index] = value;
         index = (index + 1) % samples.Length;
+        if (count < samples.Length) count++;
     }
 
     public float Average()
@@ -21,7 +23,7 @@ public class MovingAverage
         {
             sum += samples[i];
         }
-        sum /= samples.Length;
+        sum /= count > 0 ? count : 1;
         return sum;
     }
 }

@@ -31,8 +31,8 @@ public class RtmPlayerSync : MonoBehaviour
         netEntity = GetComponentInChildren<NetEntity>();
         view = GetComponent<RtmView>();
         {
-            targetPosition = cachedTransform.position;
-            startPosition = cachedTransform.position;
+            targetPosition = cachedTransform.localPosition;
+            startPosition = cachedTransform.localPosition;
             targetRotation = cachedTransform.localRotation;
             startRotation = cachedTransform.localRotation;
         }

@@ -13,7 +13,7 @@ public class ChallengeTests
         Assert.Equal(new Vector3(2, 0, 10), FindCar("Rival(Clone)").transform.position);
         Assert.Equal(new Vector3(0, 0, 4), FindCar("Rival2(Clone)").transform.position);
         Assert.True(Game.RunUntil(() => GameManager.Instance.IsPlaying(), 4f));
-        Game.Run(2.8f);
+        Game.Run(3.2f);
         Assert.True(Gui.challengeHUDLabel.gameObject.activeSelf);
         Game.Run(0.5f);
         Assert.False(Gui.challengeHUDLabel.gameObject.activeSelf);

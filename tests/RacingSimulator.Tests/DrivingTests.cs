@@ -41,6 +41,7 @@ public class DrivingTests
         Assert.Equal(new[] { "1", "2", "3", "4" }, gears.Distinct().Take(4));
         Assert.True(car.GetComponent<AudioSource>().pitch > 1.5f);
         Assert.NotEqual(0f, car.GetComponent<CarSoundController>().needle.transform.localEulerAngles.x);
+        Assert.NotEqual(0f, car.GetComponent<CarSoundController>().sportNeedle.transform.localEulerAngles.x);
         Assert.NotEqual(120f, Gui.indicator.needle.localEulerAngles.z);
         Assert.Equal(0.5f, BrakeLights(car));
 
@@ -115,6 +116,10 @@ public class DrivingTests
 
         Game.Restart("--scene", "t1", "--mode", "race");
         Assert.Equal(GameManager.FreeCameraOption.Free, GameManager.Instance.m_freeCameraOption);
-        Assert.True(GameManager.Instance.m_playerCar.m_freeLookCamera.activeSelf);
+        car = GameManager.Instance.m_playerCar;
+        Assert.True(car.m_freeLookCamera.activeSelf);
+        Game.Run(1f);
+        Assert.Equal(0, (int)car.SpeedKph);
+        Assert.InRange(car.transform.position.z - car.m_freeLookCamera.transform.position.z, 3f, 10f);
     }
 }

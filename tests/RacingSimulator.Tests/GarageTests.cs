@@ -35,6 +35,8 @@ public class GarageTests
         Game.Run(1f);
         Assert.Equal("Coupe", garage.Car.name);
         Assert.Equal(0f, Mathf.DeltaAngle(0f, Camera.main.transform.localEulerAngles.y), 0);
+        // the car stands turned to the camera, and its body with it
+        Assert.InRange(Mathf.DeltaAngle(180f, garage.Car.GetComponent<CarController>().carBody.eulerAngles.y), -5f, 5f);
     }
 
     [Fact]

@@ -73,6 +73,7 @@ public class RaceTests
         Host.Do("key:Escape");
         Game.Run(0.1f);
         Assert.True(GameManager.Instance.IsPlaying());
+        Assert.Equal(1f, Time.timeScale);
         Assert.False(AdmobHandler.BannerShown || Gui.gamePausedHeaderLabel.gameObject.activeSelf);
 
         Host.Do("pause-app");

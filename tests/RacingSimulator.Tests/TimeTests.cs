@@ -56,7 +56,7 @@ public class TimeTests
         Game.Restart("--scene", "s", "--mode", "time");
         RoarCar ghost = UnityEngine.Object.FindObjectsOfType<RoarCar>().Single(c => c.name == "Sedan (ghost)");
         Assert.True(Game.RunUntil(() => GameManager.Instance.IsPlaying(), 4f));
-        Game.Run(4f);
+        Game.Run(4.5f);
         Assert.InRange(ghost.transform.position.z, 40f, 60f);
 
         PlayerPrefs.SetString("bestcar_s", "9999|Sedan|0,0,0,0,0;");
