@@ -495,7 +495,7 @@ public class GameManager : MonoBehaviour
     {
     }
 
-    private void OnParticipantLeft(쳏.RoomPlayer participant)
+    private void OnParticipantLeft(Network.RoomPlayer participant)
     {
         m_opponentLeft = true;
         FinishGame();

@@ -226,7 +226,7 @@ public class GuiInGame : MonoBehaviour
 		multiplayerEndingButtonSprite.gameObject.SetActive(true);
 	}
 	
-	void OnUserLeft( 쳏.RoomPlayer user )
+	void OnUserLeft( Network.RoomPlayer user )
 	{
 		multiplayerResultsStatusLabel.text = "Opponent left the race";
 		multiplayerRematchButtonSprite.gameObject.SetActive(false);

@@ -1,6 +1,6 @@
 using System.Globalization;
 using UnityEngine;
-using 쳏;
+using Network;
 
 //======================================//
 // Class  : NetworkUtils
@@ -107,7 +107,7 @@ public static class NetworkUtils
 		Instance.SendToAll(true, finish, ROOM_VIEW);
 	}
 
-	private static void OnMessageReceived(bool isReliable, string senderId, 쳇 message)
+	private static void OnMessageReceived(bool isReliable, string senderId, IMessage message)
 	{
 		if (message is PlayerInfoMessage)
 		{

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using 쳏;
+using Network;
 
 public class RtmPlayerSync : MonoBehaviour
 {
@@ -72,9 +72,9 @@ public class RtmPlayerSync : MonoBehaviour
             && first.flags == second.flags;
     }
 
-    void OnMessage(bool fromSelf, string senderId, 쳇 packet)
+    void OnMessage(bool fromSelf, string senderId, IMessage packet)
     {
-        if (packet.쳏() == 3) ApplyState((TransformMessage)packet);
+        if (packet.GetMessageType() == TransformMessage.MessageType) ApplyState((TransformMessage)packet);
     }
 
     void OnDestroy()

@@ -1,5 +1,5 @@
 using System.Runtime.CompilerServices;
-using 쳏;
+using Network;
 using UnityEngine;
 using UDebug = UnityEngine.Debug;
 
@@ -12,15 +12,15 @@ public class RtmView : MonoBehaviour
     }
 
     private byte viewId;
-    private 챺 handlers;
+    private MessageHandler handlers;
 
     private RoomPlayer owner;
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    public void AddHandler(챺 handler) { handlers += handler; }
+    public void AddHandler(MessageHandler handler) { handlers += handler; }
 
     [MethodImpl(MethodImplOptions.Synchronized)]
-    public void RemoveHandler(챺 handler) { handlers -= handler; }
+    public void RemoveHandler(MessageHandler handler) { handlers -= handler; }
 
     public byte GetViewId() { return viewId; }
     public void SetViewId(byte id) { viewId = id; NetworkUtils.Instance.RegisterOwnerView(this);  }
@@ -30,7 +30,7 @@ public class RtmView : MonoBehaviour
 
     void Start() {  }
 
-    public void Dispatch(bool fromSelf, string senderId, 쳇 packet) { if (handlers != null) handlers(fromSelf, senderId, packet); }
+    public void Dispatch(bool fromSelf, string senderId, IMessage packet) { if (handlers != null) handlers(fromSelf, senderId, packet); }
 
     void OnDestroy()  {  }
     

@@ -1,7 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using 쳏;
+using Network;
 
 public class NetworkTests
 {
@@ -40,23 +40,23 @@ public class NetworkTests
     [Fact]
     public void MessagesComeBackFromTheSerializerAndAnUnknownTypeIsNull()
     {
-        쳇[] messages =
+        IMessage[] messages =
         {
             new PlayerInfoMessage { Option1 = 1, Option4 = 4, PlayerName = "Ann" },
             new ControlMessage { Controls = 7, Flags = (int)ControlMessage.ControlFlags.Handbrake },
             new TransformMessage { clientSeq = 1.5f, x = 1, y = 2, z = 3, rx = 4, ry = 5, rz = 6, rpm = 7, flags = 8 },
             new TextMessage { Text = "12.345" },
         };
-        foreach (쳇 message in messages)
+        foreach (IMessage message in messages)
         {
             byte view = 0;
-            byte[] data = 쳖.쳏(message, 9);
-            Assert.Equal(message.쳏(), data[1]);
-            Assert.Equal(message, 쳖.쳏(data, ref view));
+            byte[] data = MessageSerializer.Serialize(message, 9);
+            Assert.Equal(message.GetMessageType(), data[1]);
+            Assert.Equal(message, MessageSerializer.Deserialize(data, ref view));
             Assert.Equal(9, view);
         }
         byte unknown = 0;
-        Assert.Null(쳖.쳏(new byte[] { 1, 42, 0, 0 }, ref unknown));
+        Assert.Null(MessageSerializer.Deserialize(new byte[] { 1, 42, 0, 0 }, ref unknown));
     }
 
     [Fact]
@@ -70,7 +70,7 @@ public class NetworkTests
 
             RtmView view = new GameObject("view").AddComponent<RtmView>();
             view.SetViewId(7);
-            쳇 atView = null, atRoom = null;
+            IMessage atView = null, atRoom = null;
             view.AddHandler((reliable, sender, message) => atView = message);
             NetworkUtils.Instance.MessageReceived += (reliable, sender, message) => atRoom = message;
             peer.Send(new ControlMessage { Controls = 1 }, 8);

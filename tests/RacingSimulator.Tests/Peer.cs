@@ -5,7 +5,7 @@ using System.Net.Sockets;
 using System.Text;
 using UnityEngine;
 using Xunit;
-using 쳏;
+using Network;
 
 // The other player of a room, played by the test over the Play Games stand-in's datagrams.
 sealed class Peer : IDisposable
@@ -13,7 +13,7 @@ sealed class Peer : IDisposable
     readonly UdpClient socket = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
     readonly int gamePort;
     public readonly string Id;
-    public readonly List<쳇> Messages = new List<쳇>();
+    public readonly List<IMessage> Messages = new List<IMessage>();
 
     public Peer(string id)
     {
@@ -39,7 +39,7 @@ sealed class Peer : IDisposable
         System.Threading.Thread.Sleep(50); // the game's receiving thread hands it to the next frame
     }
 
-    public void Send(쳇 message, byte view) { Send("MSG", 1, Convert.ToBase64String(쳖.쳏(message, view))); }
+    public void Send(IMessage message, byte view) { Send("MSG", 1, Convert.ToBase64String(MessageSerializer.Serialize(message, view))); }
 
     // Runs the game until a datagram of that kind arrives; messages are kept as they come.
     public string[] WaitFor(string kind)
@@ -50,7 +50,7 @@ sealed class Peer : IDisposable
     }
 
     // Runs the game until the game has sent a message of that type.
-    public T Receive<T>() where T : 쳇
+    public T Receive<T>() where T : IMessage
     {
         Pump(f => { }, () => Messages.Exists(m => m is T));
         return (T)Messages.FindLast(m => m is T);
@@ -66,7 +66,7 @@ sealed class Peer : IDisposable
                 IPEndPoint from = null;
                 string[] f = Encoding.UTF8.GetString(socket.Receive(ref from)).Split('|');
                 byte view = 0;
-                if (f[0] == "MSG") Messages.Add(쳖.쳏(Convert.FromBase64String(f[2]), ref view));
+                if (f[0] == "MSG") Messages.Add(MessageSerializer.Deserialize(Convert.FromBase64String(f[2]), ref view));
                 take(f);
             }
             return done();

@@ -23,7 +23,7 @@ public class ServicesTests
             peer.JoinQuickGame();
             Registry.WinCount = 4;
             Registry.TotalDistance = 49990;
-            peer.Send(new 쳏.PlayerInfoMessage { PlayerName = "Tester" }, 0xFF);
+            peer.Send(new Network.PlayerInfoMessage { PlayerName = "Tester" }, 0xFF);
             Game.RunUntil(() => GameManager.Instance.IsPlaying(), 5f);
             Game.Run(3f);
             peer.Send("LEAVE", peer.Id);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine;
 
-namespace 쳏
+namespace Network
 {
     public abstract class NetworkService
     {
@@ -17,8 +17,8 @@ namespace 쳏
         public abstract void LeaveRoom();
         public abstract void CreateQuickGame(uint variant);
         public abstract void CreateWithInvitationScreen(uint variant);
-        public abstract void SendToAll(bool reliable, 쳇 data, byte msgType);
-        public abstract void SendTo(bool reliable, string recepient, 쳇 data, byte msgType);
+        public abstract void SendToAll(bool reliable, IMessage data, byte view);
+        public abstract void SendTo(bool reliable, string recepient, IMessage data, byte view);
         public abstract void OpenSaveSlot();
         public abstract void LoadGame();
         public abstract void IncrementAchievement(string id, int steps);
@@ -33,65 +33,65 @@ namespace 쳏
         private List<RoomPlayer> players;
         private Dictionary<byte, RtmView> viewsByOwner;
 
-        private 첍 roomSetupProgressChanged;
-        private 첬 roomConnected;
-        private 첦 leftRoom;
-        private 쳤 peersConnected;
-        private 쳤 peersDisconnected;
-        private 첼 playerLeft;
-        private 챺 messageReceived;
-        private 첦 gameLoaded;
-        private 첦 gameSaved;
+        private RoomSetupProgressHandler roomSetupProgressChanged;
+        private RoomConnectedHandler roomConnected;
+        private NetworkEventHandler leftRoom;
+        private PeersHandler peersConnected;
+        private PeersHandler peersDisconnected;
+        private PlayerLeftHandler playerLeft;
+        private MessageHandler messageReceived;
+        private NetworkEventHandler gameLoaded;
+        private NetworkEventHandler gameSaved;
 
-        public event 첍 RoomSetupProgressChanged
+        public event RoomSetupProgressHandler RoomSetupProgressChanged
         {
             add { roomSetupProgressChanged += value; }
             remove { roomSetupProgressChanged -= value; }
         }
 
-        public event 첬 RoomConnected
+        public event RoomConnectedHandler RoomConnected
         {
             add { roomConnected += value; }
             remove { roomConnected -= value; }
         }
 
-        public event 첦 LeftRoom
+        public event NetworkEventHandler LeftRoom
         {
             add { leftRoom += value; }
             remove { leftRoom -= value; }
         }
 
-        public event 쳤 PeersConnected
+        public event PeersHandler PeersConnected
         {
             add { peersConnected += value; }
             remove { peersConnected -= value; }
         }
 
-        public event 쳤 PeersDisconnected
+        public event PeersHandler PeersDisconnected
         {
             add { peersDisconnected += value; }
             remove { peersDisconnected -= value; }
         }
 
-        public event 첼 PlayerLeft
+        public event PlayerLeftHandler PlayerLeft
         {
             add { playerLeft += value; }
             remove { playerLeft -= value; }
         }
 
-        public event 챺 MessageReceived
+        public event MessageHandler MessageReceived
         {
             add { messageReceived += value; }
             remove { messageReceived -= value; }
         }
 
-        public event 첦 GameLoaded
+        public event NetworkEventHandler GameLoaded
         {
             add { gameLoaded += value; }
             remove { gameLoaded -= value; }
         }
 
-        public event 첦 GameSaved
+        public event NetworkEventHandler GameSaved
         {
             add { gameSaved += value; }
             remove { gameSaved -= value; }
@@ -151,7 +151,7 @@ namespace 쳏
                 playerLeft(p);
         }
 
-        protected void RaiseMessageReceived(bool isReliable, string senderId, 쳇 msg)
+        protected void RaiseMessageReceived(bool isReliable, string senderId, IMessage msg)
         {
             if (messageReceived != null)
                 messageReceived(isReliable, senderId, msg);
@@ -233,7 +233,7 @@ namespace 쳏
             }
         }
 
-        protected void DispatchMessage(byte owner, bool isReliable, string senderId, 쳇 evt)
+        protected void DispatchMessage(byte owner, bool isReliable, string senderId, IMessage evt)
         {
             if (owner == 0)
             {

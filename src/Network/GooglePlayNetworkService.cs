@@ -6,7 +6,7 @@ using GooglePlayGames.BasicApi.Multiplayer;
 using GooglePlayGames.BasicApi.SavedGame;
 using System;
 
-namespace 쳏
+namespace Network
 {   
     public class GooglePlayNetworkService : NetworkService, GooglePlayGames.BasicApi.Multiplayer.RealTimeMultiplayerListener
     {
@@ -87,15 +87,15 @@ namespace 쳏
             PlayGamesPlatform.Instance.RealTime.CreateWithInvitationScreen(1, 1, variant, this);
         }
 
-        public override void SendToAll(bool reliable, 쳇 data, byte msgType)
+        public override void SendToAll(bool reliable, IMessage data, byte view)
         {
-            byte[] serialized = 쳖.쳏(data, msgType);
+            byte[] serialized = MessageSerializer.Serialize(data, view);
             PlayGamesPlatform.Instance.RealTime.SendMessageToAll(reliable, serialized);
         }
 
-        public override void SendTo(bool reliable, string recepient, 쳇 data, byte msgType)
+        public override void SendTo(bool reliable, string recepient, IMessage data, byte view)
         {
-            byte[] serialized = 쳖.쳏(data, msgType);
+            byte[] serialized = MessageSerializer.Serialize(data, view);
             PlayGamesPlatform.Instance.RealTime.SendMessage(reliable, recepient, serialized);
         }
 
@@ -176,16 +176,16 @@ namespace 쳏
 
         public void OnRealTimeMessageReceived(bool isReliable, string senderId, byte[] data)
         {
-            byte msgType = 0x0;
+            byte view = 0x0;
 
-            쳇 msg = 쳖.쳏(data, ref msgType);
+            IMessage msg = MessageSerializer.Deserialize(data, ref view);
             if (msg == null)
                 return;
 
-            if (msgType == 0xFF)
+            if (view == 0xFF)
                 RaiseMessageReceived(isReliable, senderId, msg);
             else
-                DispatchMessage(msgType, isReliable, senderId, msg);
+                DispatchMessage(view, isReliable, senderId, msg);
         }
         
         public override void OpenSaveSlot()

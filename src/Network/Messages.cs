@@ -2,9 +2,9 @@ using System;
 using System.Runtime.InteropServices;
 using UnityEngine;
 
-namespace 쳏
+namespace Network
 {
-    public struct PlayerInfoMessage : 쳇
+    public struct PlayerInfoMessage : IMessage
     {
         public const byte MessageType = 1;
 
@@ -16,13 +16,13 @@ namespace 쳏
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 12)]
         public string PlayerName;
 
-        public byte 쳏()
+        public byte GetMessageType()
         {
             return MessageType;
         }
     }
 
-    public struct ControlMessage : 쳇
+    public struct ControlMessage : IMessage
     {
         public const byte MessageType = 2;
 
@@ -35,13 +35,13 @@ namespace 쳏
         public int Controls;
         public int Flags;
 
-        public byte 쳏()
+        public byte GetMessageType()
         {
             return MessageType;
         }
     }
 
-    public struct TransformMessage : 쳇
+    public struct TransformMessage : IMessage
     {
         public const byte MessageType = 3;
 
@@ -56,20 +56,20 @@ namespace 쳏
 
         public int flags;
 
-        public byte 쳏()
+        public byte GetMessageType()
         {
             return MessageType;
         }
     }
 
-    public struct TextMessage : 쳇
+    public struct TextMessage : IMessage
     {
         public const byte MessageType = 4;
 
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
         public string Text;
 
-        public byte 쳏()
+        public byte GetMessageType()
         {
             return MessageType;
         }

@@ -1,4 +1,4 @@
-namespace 쳏
+namespace Network
 {
     public class RoomPlayer
     {

@@ -1,34 +1,34 @@
 using System;
 
-namespace 쳏
+namespace Network
 {
-    // A message of the room; 쳏() gives its type.
-    public interface 쳇
+    // A message of the room; GetMessageType() gives its type.
+    public interface IMessage
     {
-        byte 쳏();
+        byte GetMessageType();
     }
 
-    public delegate void 첍(float percent);
-    public delegate void 첬(bool success);
-    public delegate void 첦();
-    public delegate void 쳤(string[] participantIds);
-    public delegate void 첼(RoomPlayer player);
-    public delegate void 챺(bool isReliable, string senderId, 쳇 message);
+    public delegate void RoomSetupProgressHandler(float percent);
+    public delegate void RoomConnectedHandler(bool success);
+    public delegate void NetworkEventHandler();
+    public delegate void PeersHandler(string[] participantIds);
+    public delegate void PlayerLeftHandler(RoomPlayer player);
+    public delegate void MessageHandler(bool isReliable, string senderId, IMessage message);
 
     // Serializes a message as [view byte][message type][struct bytes].
-    public static class 쳖
+    public static class MessageSerializer
     {
-        public static byte[] 쳏(쳇 message, byte view)
+        public static byte[] Serialize(IMessage message, byte view)
         {
             byte[] body = Utils.StructToBytes(message);
             byte[] data = new byte[body.Length + 2];
             data[0] = view;
-            data[1] = message.쳏();
+            data[1] = message.GetMessageType();
             Array.Copy(body, 0, data, 2, body.Length);
             return data;
         }
 
-        public static 쳇 쳏(byte[] data, ref byte view)
+        public static IMessage Deserialize(byte[] data, ref byte view)
         {
             if (data == null || data.Length < 2)
                 return null;
@@ -50,7 +50,7 @@ namespace 쳏
 
             Utils.BytesToStruct(body, ref message);
             view = data[0];
-            return (쳇)message;
+            return (IMessage)message;
         }
     }
 }
