@@ -99,34 +99,25 @@ public class GameManager : MonoBehaviour
 
     public static uint ShowNextRoad(string track)
     {
-        uint num = 0x10000; // Next bit
-        uint num2 = 1;
-        num |= num2;
-        return num;
+        return 0x10000 | PLAYER1_ROAD_SID; // Next bit, road number
     }
 
     public static bool IsNextRoad(uint v)
     {
-        uint num = (0xff0000 & v);
-
-        uint num2 = num >> 16;
-
-        return (num2 == 1);
+        return ((0xff0000 & v) >> 16) == 1;
     }
 
     public static uint GetSid(uint v)
     {
-        uint num = (0xff & v);
-
         // road number, last 8 bits
-        return num;
+        return 0xff & v;
     }
 
     public static string ToRoadName(uint v)
     {
-        uint num = (0xff & v);
+        uint sid = 0xff & v;
         
-        if (num == PLAYER1_ROAD_SID) {
+        if (sid == PLAYER1_ROAD_SID) {
             return "t1";
         }
         
@@ -294,45 +285,45 @@ public class GameManager : MonoBehaviour
 
     private float CalculateRaceReward(float currentTime)
     {
-        float num = 0f;
+        float reward = 0f;
         if (currentTime <= RoadDefinition.Instance.RaceGoodTime) {
-            float num2 = Mathf.Abs(RoadDefinition.Instance.RACE_REWARD - RoadDefinition.Instance.RaceMaxReward);
-            float num3 = Mathf.Abs(RoadDefinition.Instance.RaceGoodTime - RoadDefinition.Instance.RaceBestTime);
-            float num4 = RoadDefinition.Instance.RaceGoodTime - currentTime;
-            num = num4 / num3 * num2 + RoadDefinition.Instance.RACE_REWARD;
+            float rewardRange = Mathf.Abs(RoadDefinition.Instance.RACE_REWARD - RoadDefinition.Instance.RaceMaxReward);
+            float timeRange = Mathf.Abs(RoadDefinition.Instance.RaceGoodTime - RoadDefinition.Instance.RaceBestTime);
+            float timeSaved = RoadDefinition.Instance.RaceGoodTime - currentTime;
+            reward = timeSaved / timeRange * rewardRange + RoadDefinition.Instance.RACE_REWARD;
         } else {
-            float num5 = Mathf.Abs(RoadDefinition.Instance.RACE_REWARD);
-            float num6 = Mathf.Abs(RoadDefinition.Instance.RaceGoodTime - RoadDefinition.Instance.RaceLimitTime);
-            float num7 = RoadDefinition.Instance.RaceLimitTime - currentTime;
-            if (num7 < 0f) {
-                num7 = 0f;
+            float rewardRange = Mathf.Abs(RoadDefinition.Instance.RACE_REWARD);
+            float timeRange = Mathf.Abs(RoadDefinition.Instance.RaceGoodTime - RoadDefinition.Instance.RaceLimitTime);
+            float timeLeft = RoadDefinition.Instance.RaceLimitTime - currentTime;
+            if (timeLeft < 0f) {
+                timeLeft = 0f;
             }
-            num = num7 / num6 * num5;
+            reward = timeLeft / timeRange * rewardRange;
         }
-        return num;
+        return reward;
     }
 
     private void CalculateReward()
     {
         switch (Mode) {
         case GameMode.Race: {
-            float f = CalculateRaceReward(m_playerCar.FinishTime);
-            int num2 = Instance.GetRank();
-            if (num2 >= 1) {
-                f /= num2;
+            float reward = CalculateRaceReward(m_playerCar.FinishTime);
+            int rank = Instance.GetRank();
+            if (rank >= 1) {
+                reward /= rank;
             }
-            Reward = (int)f;
+            Reward = (int)reward;
             break;
         }
         case GameMode.Time: {
-            float num3 = Mathf.Abs(RoadDefinition.Instance.TimeMinDistance - RoadDefinition.Instance.TimeMaxDistance);
-            float num4 = Mathf.Abs(RoadDefinition.Instance.TimeMinReward - RoadDefinition.Instance.TimeMaxReward);
-            float num5 = m_playerCar.Distance - RoadDefinition.Instance.TimeMinDistance;
-            float num6 = num5 / num3 * num4 + RoadDefinition.Instance.TimeMinReward;
-            if (num6 < 0f) {
-                num6 = 0f;
+            float distanceRange = Mathf.Abs(RoadDefinition.Instance.TimeMinDistance - RoadDefinition.Instance.TimeMaxDistance);
+            float rewardRange = Mathf.Abs(RoadDefinition.Instance.TimeMinReward - RoadDefinition.Instance.TimeMaxReward);
+            float extraDistance = m_playerCar.Distance - RoadDefinition.Instance.TimeMinDistance;
+            float reward = extraDistance / distanceRange * rewardRange + RoadDefinition.Instance.TimeMinReward;
+            if (reward < 0f) {
+                reward = 0f;
             }
-            Reward = (int)num6;
+            Reward = (int)reward;
             break;
         }
         case GameMode.Challenge:
@@ -375,22 +366,21 @@ public class GameManager : MonoBehaviour
                 NetworkUtils.Instance.UnlockAchievement(ACHIEVEMENT_WINS_1, null);
             }
 
-            float num = WIN_REWARD;
+            float reward = WIN_REWARD;
 
             if (NetworkUtils.State == NetworkUtils.ConnectionState.Disconnected && m_opponentLeft) {
-                num = 0f;
+                reward = 0f;
             }
 
-            Reward = (int)num;
+            Reward = (int)reward;
             if (m_opponentLeft) {
                 OpponentReward = 0;
             } else {
-                OpponentReward = (int)(num / 2f);
+                OpponentReward = (int)(reward / 2f);
             }
         } else if (Result == RaceResult.Lose) {
-            float num2 = WIN_REWARD;
-            OpponentReward = (int)num2;
-            Reward = (int)(num2 / 2f);
+            OpponentReward = (int)WIN_REWARD;
+            Reward = (int)(WIN_REWARD / 2f);
         } else {
             OpponentReward = 50;
             Reward = 50;
@@ -519,15 +509,15 @@ public class GameManager : MonoBehaviour
         if (list.Count > 0) {
             float random = UnityEngine.Random.Range(0f, 1f);
             int index = UnityEngine.Random.Range(0, RoadDefinition.Instance.STARTPOS_ITEM_LIST.Count);
-            int index2 = (index + 1) % RoadDefinition.Instance.STARTPOS_ITEM_LIST.Count;
+            int nextIndex = (index + 1) % RoadDefinition.Instance.STARTPOS_ITEM_LIST.Count;
             Vector3 start = RoadDefinition.Instance.STARTPOS_ITEM_LIST[index];
-            Vector3 end = RoadDefinition.Instance.STARTPOS_ITEM_LIST[index2];
+            Vector3 end = RoadDefinition.Instance.STARTPOS_ITEM_LIST[nextIndex];
             list[0].transform.position = start + new Vector3(0f, 1f, 0f);
             list[0].transform.LookAt(end);
-            RoarCar component = list[0].GetComponent<RoarCar>();
-            component.SetAIControl(true);
-            component.SetSpeedRate(0.4f);
-            m_selectedCar = component;
+            RoarCar car = list[0].GetComponent<RoarCar>();
+            car.SetAIControl(true);
+            car.SetSpeedRate(0.4f);
+            m_selectedCar = car;
         }
     }
 
@@ -538,7 +528,7 @@ public class GameManager : MonoBehaviour
         UpgradeManager.GetInstance().ApplyAllUpgrades(m_playerCar);
         m_selectedCar = m_playerCar;
         m_playerCar.SetAsPlayer();
-        m_playerCar.OnPassFinishedDelegate += new Action<RoarCar>(this.OnPassFinished);
+        m_playerCar.OnPassFinishedDelegate += OnPassFinished;
         List<GameObject> list = LoadAICars();
         m_playerCar.transform.position = RoadDefinition.Instance.STARTPOS_PLAYER.position;
         m_playerCar.transform.LookAt(m_playerCar.transform.position + RoadDefinition.Instance.STARTPOS_PLAYER.forward);
@@ -553,7 +543,7 @@ public class GameManager : MonoBehaviour
         UpgradeManager.GetInstance().ApplyAllUpgrades(m_playerCar);
         m_selectedCar = m_playerCar;
         m_playerCar.SetAsPlayer();
-        m_playerCar.OnPassItemDelegate += new Action<RoarCar, int>(this.OnPassedItem);
+        m_playerCar.OnPassItemDelegate += OnPassedItem;
         m_playerCar.transform.position = RoadDefinition.Instance.STARTPOS_NORMAL.position;
         m_playerCar.transform.LookAt(m_playerCar.transform.position + RoadDefinition.Instance.STARTPOS_NORMAL.forward);
         m_playerCar.gameObject.AddComponent<CarRecorder>();
@@ -572,7 +562,7 @@ public class GameManager : MonoBehaviour
         UpgradeManager.GetInstance().ApplyAllUpgrades(m_playerCar);
         m_selectedCar = m_playerCar;
         m_playerCar.SetAsPlayer();
-        m_playerCar.OnPassFinishedDelegate += new Action<RoarCar>(this.OnPassFinished);
+        m_playerCar.OnPassFinishedDelegate += OnPassFinished;
         m_playerCar.transform.position = RoadDefinition.Instance.STARTPOS_PLAYER.position;
         m_playerCar.transform.LookAt(m_playerCar.transform.position + RoadDefinition.Instance.STARTPOS_PLAYER.forward);
         RoadDefinition.Instance.DROP_SELECTED_CAR.SetActive(false);
@@ -580,15 +570,15 @@ public class GameManager : MonoBehaviour
         LapCount = ChallengeManager.Instance.m_lapCount;
         
         if (null != ChallengeManager.Instance.m_carObject1) {
-            GameObject gameObject = this.LoadCarPrefab(ChallengeManager.Instance.m_carObject1);
-            gameObject.transform.position = RoadDefinition.Instance.STARTPOS_NORMAL.position;
-            gameObject.transform.LookAt(gameObject.transform.position + RoadDefinition.Instance.STARTPOS_NORMAL.forward);
+            GameObject carObject1 = LoadCarPrefab(ChallengeManager.Instance.m_carObject1);
+            carObject1.transform.position = RoadDefinition.Instance.STARTPOS_NORMAL.position;
+            carObject1.transform.LookAt(carObject1.transform.position + RoadDefinition.Instance.STARTPOS_NORMAL.forward);
         }
         
         if (null != ChallengeManager.Instance.m_carObject2) {
-            GameObject gameObject2 = this.LoadCarPrefab(ChallengeManager.Instance.m_carObject2);
-            gameObject2.transform.position = RoadDefinition.Instance.STARTPOS_SPECIAL.position;
-            gameObject2.transform.LookAt(gameObject2.transform.position + RoadDefinition.Instance.STARTPOS_SPECIAL.forward);
+            GameObject carObject2 = LoadCarPrefab(ChallengeManager.Instance.m_carObject2);
+            carObject2.transform.position = RoadDefinition.Instance.STARTPOS_SPECIAL.position;
+            carObject2.transform.LookAt(carObject2.transform.position + RoadDefinition.Instance.STARTPOS_SPECIAL.forward);
         }
     }
 
@@ -605,17 +595,17 @@ public class GameManager : MonoBehaviour
             UpgradeManager.GetInstance().ApplyAllUpgrades(m_playerCar);
             m_selectedCar = m_playerCar;
             m_playerCar.SetAsPlayer();
-            m_playerCar.OnPassFinishedDelegate += new Action<RoarCar>(this.OnPassFinished);
+            m_playerCar.OnPassFinishedDelegate += OnPassFinished;
             NetEntity netEntity = m_playerCar.gameObject.AddComponent<NetEntity>();
             RtmView rtmView = m_playerCar.gameObject.AddComponent<RtmView>();
             RtmPlayerSync rtmPlayerSync = m_playerCar.gameObject.AddComponent<RtmPlayerSync>();
             netEntity.ConfirmOwner = true;
             if (NetworkUtils.Instance.GetPlayers()[0].IsLocal()) {
-                rtmView.SetViewId((byte)1);
+                rtmView.SetViewId(1);
                 m_playerCar.transform.position = RoadDefinition.Instance.STARTPOS_NORMAL.position;
                 m_playerCar.transform.LookAt(m_playerCar.transform.position + RoadDefinition.Instance.STARTPOS_NORMAL.forward);
             } else if (NetworkUtils.Instance.GetPlayers()[1].IsLocal()) {
-                rtmView.SetViewId((byte)2);
+                rtmView.SetViewId(2);
                 m_playerCar.transform.position = RoadDefinition.Instance.STARTPOS_SPECIAL.position;
                 m_playerCar.transform.LookAt(m_playerCar.transform.position + RoadDefinition.Instance.STARTPOS_SPECIAL.forward);
             }
@@ -629,17 +619,17 @@ public class GameManager : MonoBehaviour
 
     private GameObject LoadCarPrefab(GameObject prefab)
     {
-        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(prefab);
-        CarAI carAI = gameObject.GetComponent<CarAI>();
+        GameObject car = Instantiate(prefab);
+        CarAI carAI = car.GetComponent<CarAI>();
         if (null == carAI) {
-            carAI = gameObject.AddComponent<CarAI>();
+            carAI = car.AddComponent<CarAI>();
         }
-        RoarCar roarCar = gameObject.GetComponent<RoarCar>();
+        RoarCar roarCar = car.GetComponent<RoarCar>();
         if (null != roarCar) {
             roarCar.m_isMainCar = false;
             roarCar.SetTransmission("AUTO");
         }
-        return gameObject;
+        return car;
     }
 
     private List<GameObject> LoadAICars()
@@ -647,7 +637,7 @@ public class GameManager : MonoBehaviour
         List<GameObject> list = new List<GameObject>();
         if (m_AICars != null) {
             foreach (GameObject prefab in m_AICars) {
-                list.Add(this.LoadCarPrefab(prefab));
+                list.Add(LoadCarPrefab(prefab));
             }
         }
         return list;
@@ -676,11 +666,11 @@ public class GameManager : MonoBehaviour
             RtmView rtmView = netEntity.gameObject.GetComponent<RtmView>();
             rtmView.SetOwner(NetworkUtils.RemoteUser);
             if (NetworkUtils.Instance.GetPlayers()[0].IsLocal()) {
-                rtmView.SetViewId((byte)2);
+                rtmView.SetViewId(2);
                 netEntity.transform.position = RoadDefinition.Instance.STARTPOS_SPECIAL.position;
                 netEntity.transform.LookAt(netEntity.transform.position + RoadDefinition.Instance.STARTPOS_SPECIAL.forward);
             } else if (NetworkUtils.Instance.GetPlayers()[1].IsLocal()) {
-                rtmView.SetViewId((byte)1);
+                rtmView.SetViewId(1);
                 netEntity.transform.position = RoadDefinition.Instance.STARTPOS_NORMAL.position;
                 netEntity.transform.LookAt(netEntity.transform.position + RoadDefinition.Instance.STARTPOS_NORMAL.forward);
             }
@@ -714,18 +704,18 @@ public class GameManager : MonoBehaviour
     private void OnPassedItem(RoarCar car, int itemIndex)
     {
         if (null != m_playerCar && Mode == GameMode.Time) {
-            int num = m_passedItemCount % RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST.Count;
-            if (num == itemIndex) {
-                float bonus = RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST[num].Score;
+            int nextItem = m_passedItemCount % RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST.Count;
+            if (nextItem == itemIndex) {
+                float bonus = RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST[nextItem].Score;
                 if (null != RoadDefinition.Instance.ITEM_SCORE_RATES && RoadDefinition.Instance.ITEM_SCORE_RATES.Count > 0) {
-                    int num2 = RoadDefinition.Instance.ITEM_SCORE_RATES.Count - 1;
-                    if (RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST[num].PassCount < num2) {
-                        num2 = RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST[num].PassCount;
+                    int rateIndex = RoadDefinition.Instance.ITEM_SCORE_RATES.Count - 1;
+                    if (RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST[nextItem].PassCount < rateIndex) {
+                        rateIndex = RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST[nextItem].PassCount;
                     }
-                    bonus *= RoadDefinition.Instance.ITEM_SCORE_RATES[num2];
+                    bonus *= RoadDefinition.Instance.ITEM_SCORE_RATES[rateIndex];
                 }
                 TimeLimit = TimeLimit + bonus;
-                RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST[num].PassCount++;
+                RoadDefinition.Instance.STRAIGHTROAD_ITEM_LIST[nextItem].PassCount++;
                 m_passedItemCount++;
             }
         }
@@ -787,13 +777,13 @@ public class GameManager : MonoBehaviour
             return 0;
         }
         if (m_playerCar.FinishTime > 0f) {
-            int num = 1;
-            foreach (RoarCar current in Participants) {
-                if (current.FinishTime > 0f && current.FinishTime < m_playerCar.FinishTime) {
-                    num++;
+            int rank = 1;
+            foreach (RoarCar participant in Participants) {
+                if (participant.FinishTime > 0f && participant.FinishTime < m_playerCar.FinishTime) {
+                    rank++;
                 }
             }
-            return num;
+            return rank;
         }
         return 0;
     }
@@ -858,8 +848,8 @@ public class GameManager : MonoBehaviour
         } else if (Mode == GameMode.Challenge && null != ChallengeManager.Instance && ChallengeManager.Instance.m_timeLimitSeconds > 0f) {
             TimeLimit = ChallengeManager.Instance.m_timeLimitSeconds;
         }
-        foreach (RoarCar current in m_participants) {
-            current.StartRace();
+        foreach (RoarCar participant in m_participants) {
+            participant.StartRace();
         }
     }
 }

@@ -89,7 +89,7 @@ public class RtmPlayerSync : MonoBehaviour
 
         var state = new TransformMessage();
 
-        state.clientSeq = GameManager.Instance.ElapsedTime;
+        state.time = GameManager.Instance.ElapsedTime;
         state.x = position.x;
         state.y = position.y;
         state.z = position.z;
@@ -116,7 +116,7 @@ public class RtmPlayerSync : MonoBehaviour
 
         remoteFlags = (SyncFlags)state.flags;
         remoteRpm = state.rpm;
-        remoteTime = state.clientSeq;
+        remoteTime = state.time;
     }
 
     SyncFlags GetFlags()

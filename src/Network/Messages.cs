@@ -45,7 +45,7 @@ namespace Network
     {
         public const byte MessageType = 3;
 
-        public float clientSeq;
+        public float time;
         public float x;
         public float y;
         public float z;

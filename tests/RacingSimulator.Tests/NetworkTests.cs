@@ -44,7 +44,7 @@ public class NetworkTests
         {
             new PlayerInfoMessage { Option1 = 1, Option4 = 4, PlayerName = "Ann" },
             new ControlMessage { Controls = 7, Flags = (int)ControlMessage.ControlFlags.Handbrake },
-            new TransformMessage { clientSeq = 1.5f, x = 1, y = 2, z = 3, rx = 4, ry = 5, rz = 6, rpm = 7, flags = 8 },
+            new TransformMessage { time = 1.5f, x = 1, y = 2, z = 3, rx = 4, ry = 5, rz = 6, rpm = 7, flags = 8 },
             new TextMessage { Text = "12.345" },
         };
         foreach (IMessage message in messages)
