@@ -6,33 +6,32 @@ public static class Utils
 {
 	public static int FindNearestIndex(System.Collections.Generic.List<Vector3> points, Vector3 position, float maxHeightDiff = 1000)
 	{
-		float e = float.MaxValue;
-		int f = -1;
+		float nearestSqrDistance = float.MaxValue;
+		int nearestIndex = -1;
 
 		for (int i = 0; i < points.Count; i++)
         {
-			float d = Mathf.Abs(position.y - points[i].y);
-			if (d < maxHeightDiff)
+			float heightDiff = Mathf.Abs(position.y - points[i].y);
+			if (heightDiff < maxHeightDiff)
 			{
-				Vector3 t = points[i] - position;
-				float m = t.sqrMagnitude;
-				if (m < e)
+				float sqrDistance = (points[i] - position).sqrMagnitude;
+				if (sqrDistance < nearestSqrDistance)
 				{
-					e = m;
-					f = i;
+					nearestSqrDistance = sqrDistance;
+					nearestIndex = i;
 				}
 			}
         }
 
-		return f;
+		return nearestIndex;
 	}
 
     public static string FormatTime(float seconds)
     {
-        int b = (int)(seconds / 60);
-        int c = (int)(seconds % 60);
-        int d = (int)(100 * (seconds - (int)seconds));
-        return string.Format("{0:00}:{1:00}:{2:00}", b, c, d);
+        int minutes = (int)(seconds / 60);
+        int wholeSeconds = (int)(seconds % 60);
+        int hundredths = (int)(100 * (seconds - (int)seconds));
+        return string.Format("{0:00}:{1:00}:{2:00}", minutes, wholeSeconds, hundredths);
     }
 
     public static int Mod(int value, int divisor)
@@ -68,56 +67,56 @@ internal static class UtilsBase64
     {
         int keyIndex = 0;
 
-        string step1 = string.Empty;
+        string bits = string.Empty;
         foreach (char c in s)
         {
-            int step3 = (char)(c^key[keyIndex]);
-            step3 += key.Length;
+            int code = c^key[keyIndex];
+            code += key.Length;
 
             if (++keyIndex >= key.Length) keyIndex = 0;
 
-            step1 += ToBinary(step3,8);
+            bits += ToBinary(code,8);
         }
 
         int padding = 0;
-        string step4 = string.Empty;
-        for (int i=0; i<step1.Length; i+= 4)
+        string encoded = string.Empty;
+        for (int i=0; i<bits.Length; i+= 4)
         {
-            int c = FromBinary(step1.Substring(i, 4));
+            int c = FromBinary(bits.Substring(i, 4));
             c *= 4;
             c += padding;
-            step4 += CharAt(c);
+            encoded += CharAt(c);
             if (++padding > 3) padding = 0;
         }
 
-        return step4;
+        return encoded;
     }
 
     public static string Decode(string s, string key)
     {
         int padding = 0;
-        string step1 = string.Empty;
+        string bits = string.Empty;
         foreach (char c in s)
         {
-            int step3 = ((IndexOfChar(c)-padding)/4);
-            step1 += ToBinary(step3, 4);
+            int code = ((IndexOfChar(c)-padding)/4);
+            bits += ToBinary(code, 4);
             if (++padding > 3) padding = 0;
         }
 
         int keyIndex = 0;
-        string step5 = string.Empty;
-        for (int i=0; i<step1.Length; i+= 8)
+        string decoded = string.Empty;
+        for (int i=0; i<bits.Length; i+= 8)
         {
-            if (i + 8 > step1.Length) break;
+            if (i + 8 > bits.Length) break;
 
-            int c = FromBinary(step1.Substring(i, 8));
+            int c = FromBinary(bits.Substring(i, 8));
             c -= key.Length;
             c ^= key[keyIndex];
             if (++keyIndex >= key.Length) keyIndex = 0;
-            step5 += new string((char)c, 1);
+            decoded += new string((char)c, 1);
         }
 
-        return step5;
+        return decoded;
     }
 
     static int IndexOfChar(char c)
@@ -140,13 +139,13 @@ internal static class UtilsBase64
             result += value % 2;
         }
 
-        string r0 = string.Empty;
+        string reversed = string.Empty;
         foreach (char c in result)
         {
-            r0 = new string(c,1) + r0;
+            reversed = new string(c,1) + reversed;
         }
 
-        result = r0;
+        result = reversed;
 
         result = new string('0', width - result.Length) + result;
 
