@@ -139,11 +139,11 @@ public class CarController : MonoBehaviour
 
 	void UpdateWheelPose(GameObject wheelMesh, WheelCollider wheel)
 	{
-		Quaternion q;
-		Vector3 y;
-		wheel.GetWorldPose(out y, out q);
-		wheelMesh.transform.position = y;
-		wheelMesh.transform.rotation = q;
+		Vector3 position;
+		Quaternion rotation;
+		wheel.GetWorldPose(out position, out rotation);
+		wheelMesh.transform.position = position;
+		wheelMesh.transform.rotation = rotation;
 	}
 
 	void HandleBrakes()

@@ -54,7 +54,7 @@ public class CarSoundController : MonoBehaviour
 
     void FixedUpdate()
     {
-        currentRpm = WeedCalc(gearShiftUpRpm - 1f, 1);
+        currentRpm = PercentOf(gearShiftUpRpm - 1f, 1);
         GearChanger();
         needle.transform.localRotation = Quaternion.Euler((Mathf.Abs(carSpeed) * -0.9f), -90, 0);
         sportNeedle.transform.localRotation = Quaternion.Euler(-70 * (meterBoost - 1), -90, 0);
@@ -76,16 +76,14 @@ public class CarSoundController : MonoBehaviour
     }
 
 
-    float WeedCalc(float some, float any)
+    float PercentOf(float value, float percent)
     {
-        float val = some / 100 * any;
-        return val;
+        return value / 100 * percent;
     }
 
-    float RpmCalc(float some, float any)
+    float RpmCalc(float part, float whole)
     {
-        float val = (int)(some / (any / 100));
-        return val;
+        return (int)(part / (whole / 100));
     }
 
 

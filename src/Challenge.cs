@@ -23,12 +23,12 @@ public class Challenge : MonoBehaviour
 		}
 		
 		int place = GameManager.Instance.GetRank();
-		float timeLeft = GameManager.Instance.ElapsedTime;
+		float elapsedTime = GameManager.Instance.ElapsedTime;
 		if (1==place)
 		{
 			if (TimeLimit>0) 
 			{
-				if (timeLeft<=TimeLimit) 
+				if (elapsedTime<=TimeLimit) 
 				{
 					return true;
 				}

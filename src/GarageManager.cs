@@ -69,8 +69,8 @@ public class GarageManager : MonoBehaviour
 		while (Mathf.Abs(velocityTemp) > 0.1f)
 		{
 			Vector3 euler    = Camera.main.transform.localEulerAngles;
-			float yVelocity = Mathf.SmoothDampAngle(euler.y, carGaragePositions[_carIndex].CameraAngleY, ref velocityTemp, 0.1f);
-			Camera.main.transform.localEulerAngles = new Vector3(euler.x, yVelocity, euler.z);
+			float angleY = Mathf.SmoothDampAngle(euler.y, carGaragePositions[_carIndex].CameraAngleY, ref velocityTemp, 0.1f);
+			Camera.main.transform.localEulerAngles = new Vector3(euler.x, angleY, euler.z);
 
 			yield return null;
 		}

@@ -104,14 +104,11 @@ public class RtmPlayerSync : MonoBehaviour
 
     void ApplyState(TransformMessage state)
     {
-        var pos0 = new Vector3(state.x, state.y, state.z);
-        var rot0 = new Vector3(state.rx, state.ry, state.rz);
-
-        targetPosition = pos0;
+        targetPosition = new Vector3(state.x, state.y, state.z);
         startPosition = cachedTransform.localPosition;
         lerpTime = 0;
 
-        targetRotation = Quaternion.Euler(rot0);
+        targetRotation = Quaternion.Euler(state.rx, state.ry, state.rz);
         startRotation = cachedTransform.localRotation;
 
         remoteFlags = (SyncFlags)state.flags;

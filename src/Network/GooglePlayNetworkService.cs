@@ -208,7 +208,7 @@ namespace Network
                                 this.OnSaveOpenedForLoad);
         }
 
-        private void SaveGame(ISavedGameMetadata a, byte[] b)
+        private void SaveGame(ISavedGameMetadata game, byte[] data)
         {
             ISavedGameClient savedGameClient = ((PlayGamesPlatform)Social.Active).SavedGame;
             SavedGameMetadataUpdate.Builder builder;
@@ -217,7 +217,7 @@ namespace Network
 
             builder = builder.WithUpdatedDescription("Saved game at " + DateTime.Now.ToString("u"));
             SavedGameMetadataUpdate updatedMetadata = builder.Build();
-            savedGameClient.CommitUpdate(a, updatedMetadata, b, OnSaveCommitted);
+            savedGameClient.CommitUpdate(game, updatedMetadata, data, OnSaveCommitted);
         }
 
         public void OnSaveCommitted(SavedGameRequestStatus status, ISavedGameMetadata game)
